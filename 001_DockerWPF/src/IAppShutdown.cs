@@ -1,0 +1,10 @@
+namespace Docker.WPF
+{
+    /// <summary>
+    /// Ends the application.
+    /// </summary>
+    public interface IAppShutdown
+    {
+        void Shutdown();
+    }
+}

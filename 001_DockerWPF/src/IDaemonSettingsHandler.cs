@@ -1,0 +1,17 @@
+using Docker.Backend;
+using System;
+using System.Windows.Documents;
+
+namespace Docker.WPF
+{
+    /// <summary>
+    /// Edits the daemon's JSON configuration text and validates it before it is applied.
+    /// </summary>
+    interface IDaemonSettingsHandler
+    {
+        string GetDaemonJson();
+        void ApplyDaemonJson(string json);
+        void SetDocumentationUrl(Hyperlink hyperlink);
+        (DaemonOptionsValidator.Severity, String) Validate(string json);
+    }
+}

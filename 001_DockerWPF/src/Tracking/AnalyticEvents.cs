@@ -1,0 +1,62 @@
+namespace Docker.WPF.Tracking
+{
+    /// <summary>
+    /// Ids of tracked events. The numbers are explicit, so do not renumber existing members; add
+    /// new ones at the end with a new value.
+    /// </summary>
+    public enum AnalyticEvents
+    {
+        Heartbeat = 0,
+        AppLaunched = 1,
+        AppRunning = 2,
+        InstallShowWelcomePopup = 3,
+        EventShowUpdateWindow = 4,
+        EventRestartComputer = 5,
+        EventShowEnableFeature = 6,
+        EventElectedForFeature = 7,
+        EventNotElectedForFeature = 8,
+        EventBackendStarted = 9,
+        EventShowBanner = 10,
+        StateFeatureEnabled = 11,
+        StateFeatureDisabled = 12,
+        ActionAcceptUpdate = 13,
+        ActionCancelUpdate = 14,
+        ActionDownloadKitematic = 15,
+        ActionEnableFeature = 16,
+        ActionIgnoreUpdate = 17,
+        ActionKonamiCode = 18,
+        ActionLoginGoToDockerCloud = 19,
+        ActionLoginSucceded = 20,
+        ActionMenuAbout = 21,
+        ActionMenuChangeOrganization = 22,
+        ActionMenuCheckForUpdate = 23,
+        ActionMenuCloudLogin = 24,
+        ActionMenuCloudLogout = 25,
+        ActionMenuCreateRepository = 26,
+        ActionMenuDocumentation = 27,
+        ActionMenuFeedback = 28,
+        ActionMenuKitematic = 29,
+        ActionMenuOpenAllRepositories = 30,
+        ActionMenuOpenEnterpriseEdition = 31,
+        ActionMenuOpenRepository = 32,
+        ActionMenuOpenStore = 33,
+        ActionMenuQuit = 34,
+        ActionMenuRestart = 35,
+        ActionMenuSettings = 36,
+        ActionMenuSwitchLinuxDaemon = 37,
+        ActionMenuSwitchWindowsDaemon = 38,
+        ActionNpsDismisSucceded = 39,
+        ActionNpsDismissFailed = 40,
+        ActionNpsResponseFailed = 41,
+        ActionNpsResponseSucceded = 42,
+        ActionOpenAcknowledgements = 43,
+        ActionOpenLicenseAgreements = 44,
+        ActionOpenReleaseNotes = 45,
+        ActionResetToDefault = 46,
+        ActionRestart = 47,
+        ActionSettingsChanged = 48,
+        ActionSkipUpdate = 49,
+        ActionSwitchChannel = 50,
+        ActionClickBanner = 51
+    }
+}
