@@ -111,7 +111,7 @@ namespace Docker.WPF
                             // wait for one.
                             if (_handlers.ContainsKey(tmp.Command))
                             {
-                                responseObj = _handlers[tmp.Command].ProcessBackendRequest(tmp);
+                                responseObj = await _handlers[tmp.Command].ProcessBackendRequest(tmp);
                             }
                             else
                             {

@@ -1,19 +1,11 @@
-using Docker.Backend;
-using Docker.Backend.Models;
 using Docker.Core;
-using Docker.Core.Backend;
 using Docker.Core.Pipe;
-using Docker.Core.storage;
 using Docker.WPF.win32;
-using Docker.WPF.BackendProtocol;
 using System;
 using System.Security.AccessControl;
 using System.Security.Principal;
 
 using System.Threading.Tasks;
-using Docker.Core.DllInjection;
-using Docker.WPF.Filesharing;
-using Docker.WPF.Properties;
 
 namespace Docker.WPF
 {
@@ -27,7 +19,7 @@ namespace Docker.WPF
         void ResetToDefault();
         void Destroy(ContainerEngineMode mode, bool keepDisk);
         void ShutdownVm();
-        Task RestartDaemon();
+        Task RestartDaemon(string daemonJson = null);
         /// <summary>
         /// The optional changes delegate lets settings be updated as part of the restart.
         /// </summary>

@@ -1,4 +1,3 @@
-using Docker.Backend;
 using System;
 using System.Windows.Documents;
 

@@ -4,7 +4,6 @@ using Docker.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using Docker.WPF.Properties;
 using Docker.Core.di;
 using Docker.WPF.Tracking;
 
@@ -22,7 +21,7 @@ namespace Docker.WPF
         /// Applies the delegate to the settings, then saves; the analytics instance is passed in
         /// for tracking.
         /// </summary>
-        void SaveChanges(Action<Settings> changes, IAnalytics analytics);
+        void SaveChanges(Action<Settings> changes, IAnalytics analytics = null);
         /// <summary>
         /// When keepCurrentEngineInfo is true, the current engine details are not deleted.
         /// </summary>

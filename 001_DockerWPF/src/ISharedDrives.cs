@@ -1,4 +1,3 @@
-using Docker.Backend.Models;
 using System.Collections.Generic;
 using Docker.Core;
 using Docker.Core.di;

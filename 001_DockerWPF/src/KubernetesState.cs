@@ -2,6 +2,7 @@ using Docker.Core;
 using Docker.WPF.ClientConfig;
 using Docker.WPF.Tracking;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace Docker.WPF
 {
@@ -115,17 +116,17 @@ namespace Docker.WPF
             return _currentStatus;
         }
 
-        public object ProcessBackendRequest(GuiBackendRequest request)
+        public Task<object> ProcessBackendRequest(GuiBackendRequest request)
         {
             switch (request.Command)
             {
                 case "kubernetesstate":
-                    return ProcessKubernetesStateRequest(request);
+                    return Task.FromResult(ProcessKubernetesStateRequest(request));
                 case "kubernetes":
-                    return ProcessKubernetesRequest(request);
+                    return Task.FromResult(ProcessKubernetesRequest(request));
                 default:
                     _log.Error($"received an unhandled command : {request.Command}");
-                    return null;
+                    return Task.FromResult<object>(null);
             }
         }
 

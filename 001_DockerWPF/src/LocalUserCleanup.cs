@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using Docker.Core;
-using Docker.WPF.CloudFederation;
+using Docker.WPF.DockerHub;
 using Docker.WPF.ClientConfig;
 
 namespace Docker.WPF

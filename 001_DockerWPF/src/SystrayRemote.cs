@@ -167,7 +167,7 @@ namespace Docker.WPF
                         response = new SystrayRemoteResponse {StatusCode = StatusUnexpectedError};
                      }
 
-                     using (TextWriter writer = new StringWriter())
+                     using (StringWriter writer = new StringWriter())
                      {
                         serializer.Serialize(writer, response);
                         string jsonString = writer.GetStringBuilder().ToString();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Docker.Core;
-using Docker.WPF.CloudFederation;
+using Docker.WPF.DockerHub;
 using Newtonsoft.Json;
 
 namespace Docker.WPF.ClientConfig
@@ -20,7 +20,7 @@ namespace Docker.WPF.ClientConfig
             Server = server;
         }
 
-        public DockerLoginCredential(CloudFederationCredential cloud) : base(cloud.User, cloud.Password)
+        public DockerLoginCredential(Auth cloud) : base(cloud.User, cloud.Password)
         {
             Server = cloud.Server;
         }
@@ -61,14 +61,14 @@ namespace Docker.WPF.ClientConfig
         private FileSystemWatcher _watcher;
 
         private readonly Mediator<DockerLoginCredential> _dockerLoginCredentialMediator;
-        private readonly Mediator<CloudFederationCredential> _cloudFederationCredentialMediator;
+        private readonly Mediator<Auth> _cloudFederationCredentialMediator;
         private readonly IFiles _files;
         private readonly IDockerCLISettings _dockerCLISettings;
         private readonly object _changesLock = new object();
 
         public DockerLogin(Cmd cmd,
             Mediator<DockerLoginCredential> dockerLoginCredentialMediator,
-            Mediator<CloudFederationCredential> cloudFederationCredentialMediator,
+            Mediator<Auth> cloudFederationCredentialMediator,
             IFiles files,
             IDockerCLISettings cliSettings)
         {
@@ -157,7 +157,7 @@ namespace Docker.WPF.ClientConfig
                         {
                             // Servers no longer in "auths" are recorded as logged out, and the
                             // event is raised only on the first such pass.
-                            if (UpdateLoginHash(CloudFederationCredential.LoggedOutFromServer(serverUrl)))
+                            if (UpdateLoginHash(Auth.LoggedOutFromServer(serverUrl)))
                             {
                                 _dockerLoginCredentialMediator.Raise(DockerLoginCredential.LoggedOutFromServer(serverUrl));
                             }
@@ -175,7 +175,7 @@ namespace Docker.WPF.ClientConfig
         /// Applies a login or logout from the app to the credential store and the config file.
         /// Repeats of an already seen credential are ignored.
         /// </summary>
-        public void OnCredentialChanges(CloudFederationCredential cred)
+        public void OnCredentialChanges(Auth cred)
         {
             lock (_changesLock)
             {
@@ -222,7 +222,7 @@ namespace Docker.WPF.ClientConfig
             return true;
         }
 
-        private bool UpdateLoginHash(CloudFederationCredential cred)
+        private bool UpdateLoginHash(Auth cred)
         {
             if (_loginsHash.Keys.Contains(cred.Server) && _loginsHash[cred.Server] == cred.GetHashCode())
             {

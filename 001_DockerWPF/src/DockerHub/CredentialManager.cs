@@ -5,7 +5,6 @@ using Docker.Core;
 using Docker.WPF.ClientConfig;
 using Docker.WPF.Credentials;
 using Docker.WPF.Tracking;
-using Docker.WPF.Win32;
 using Newtonsoft.Json;
 
 namespace Docker.WPF.DockerHub

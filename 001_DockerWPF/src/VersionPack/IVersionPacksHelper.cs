@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Docker.Backend;
 using Docker.Core.di;
 using Docker.Core.VersionPacks;
 

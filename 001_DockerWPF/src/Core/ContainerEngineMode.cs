@@ -1,0 +1,8 @@
+namespace Docker.Core
+{
+    public enum ContainerEngineMode
+    {
+        Linux,
+        Windows
+    }
+}

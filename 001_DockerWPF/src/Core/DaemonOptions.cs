@@ -1,0 +1,7 @@
+namespace Docker.Core
+{
+    public class DaemonOptions
+    {
+        public static string Default => "{}";
+    }
+}

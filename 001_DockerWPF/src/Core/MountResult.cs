@@ -1,0 +1,9 @@
+namespace Docker.Core
+{
+    public enum MountResult
+    {
+        Success,
+        MissingFirewall,
+        Failure
+    }
+}
