@@ -7,6 +7,15 @@ namespace Docker.Core.backend
     {
         void EnableVersionPack(string version);
         InstallVersionPackResult InstallVersionPack(string archivePath);
+        /// <summary>
+        /// Sends the action with its arguments (an object serialized to JSON, or null); a backend
+        /// error throws DockerException.
+        /// </summary>
+        void Request(string action, object arguments = null);
+        /// <summary>
+        /// As Request, returning the backend's answer.
+        /// </summary>
+        T Request<T>(string action, object arguments = null);
     }
 
     public class InstallVersionPackResult
