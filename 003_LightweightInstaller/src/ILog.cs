@@ -1,0 +1,8 @@
+namespace LightweightInstaller
+{
+    public interface ILog
+    {
+        void LogOut(string message);
+        void LogError(string message);
+    }
+}

@@ -1,0 +1,8 @@
+namespace LightweightInstaller
+{
+    interface IPrerequisite
+    {
+        bool IsFullFilled { get; }
+        string ErrorMessage { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace LightweightInstaller
+{
+    enum PackageKind
+    {
+        D4WPackage,
+        LegacyMsi,
+        PrePackagedExe
+    }
+}
