@@ -7,7 +7,8 @@ using ICSharpCode.SharpZipLib.Zip;
 namespace LightweightInstaller
 {
     /// <summary>
-    /// Extracts the package's files under BasePath, keeping their folders.
+    /// Extracts the package's files under BasePath, keeping their folders; the manifest is left to
+    /// RegisterProductStep.
     /// </summary>
     class UnpackArtifactsStep : StepBase
     {
@@ -41,7 +42,8 @@ namespace LightweightInstaller
                     e.ContinueRunning = !cancelToken.IsCancellationRequested;
                 }
             };
-            await Task.Run(() => new FastZip(events).ExtractZip(PackagePath, BasePath, FastZip.Overwrite.Always, null, null, null, false));
+            await Task.Run(() => new FastZip(events).ExtractZip(PackagePath, BasePath, FastZip.Overwrite.Always, null,
+                @"-^installationmanifest\.json$", null, false));
             cancelToken.ThrowIfCancellationRequested();
         }
 

@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using LightweightInstaller;
+using Xunit;
+
+namespace Docker.Tests.Installer
+{
+    [Collection("Installer")]
+    public class InstallWorkflowTests : InstallerTestBase
+    {
+        [Fact]
+        public async Task Install_UnpacksRunsActionsRegistersAndReportsSuccess()
+        {
+            var recorder = await Install(Package("100", @"{ ""type"": ""osversion"", ""expression"": "">= 1.0"" }"));
+
+            Assert.Equal("options: Start at login", recorder.Calls[0]);
+            Assert.Equal($"success: Installation succeeded: {Path.Combine(InstallPath, "Docker for windows.exe")}", recorder.Last);
+            Assert.Equal("cli", File.ReadAllText(Path.Combine(InstallPath, "resources", "bin", "docker.exe")));
+            Assert.Equal(Path.Combine(InstallPath, "Docker for Windows.exe"), RunValue());
+            var env = D4WEnvironment.FromRegistry();
+            Assert.Equal(("100", "1.0.100", InstallPath), (env.Version, env.DisplayVersion, env.BasePath));
+            Assert.Contains("\"version\": \"100\"", File.ReadAllText(Path.Combine(InstallPath, "installationmanifest.json")));
+            Assert.True(File.Exists(Path.Combine(InstallPath, "Docker for windows Installer.exe")));
+        }
+
+        [Fact]
+        public async Task Install_WithUnmetOsPrerequisite_FailsWithItsMessageAndInstallsNothing()
+        {
+            var recorder = await Install(Package("100",
+                @"{ ""type"": ""osversion"", ""expression"": "">= 999.0"", ""errorMessage"": ""Needs a newer Windows"" }"));
+
+            Assert.Equal("failure: Installation failed: one pre-requisite is not fullfilled: Needs a newer Windows", recorder.Last);
+            Assert.False(Directory.Exists(InstallPath));
+            Assert.Null(D4WEnvironment.FromRegistry());
+            Assert.Null(RunValue());
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData("100")]
+        public async Task Install_SameBuildAgain_ReportsUpToDate(string knownVersion)
+        {
+            await Install(Package("100"));
+
+            var recorder = await Install(Package("100"), knownVersion);
+
+            Assert.Equal($"success: Existing installation is up to date: {Path.Combine(InstallPath, "Docker for windows.exe")}", recorder.Last);
+        }
+
+        [Fact]
+        public async Task Install_FailingStep_RollsBackTheStepsDone()
+        {
+            // Registration cannot write the manifest where a folder of its name stands.
+            Directory.CreateDirectory(Path.Combine(InstallPath, "installationmanifest.json"));
+
+            var recorder = await Install(Package("100"));
+
+            Assert.StartsWith("failure: Installation failed: ", recorder.Last);
+            Assert.False(File.Exists(Path.Combine(InstallPath, "resources", "bin", "docker.exe")));
+            Assert.False(File.Exists(Path.Combine(InstallPath, "Docker for Windows.exe")));
+            Assert.False(File.Exists(Path.Combine(InstallPath, "Docker for windows Installer.exe")));
+            Assert.Null(RunValue());
+            Assert.Null(D4WEnvironment.FromRegistry());
+        }
+
+        [Fact]
+        public async Task Install_NewerBuild_UninstallsTheOldOneFirst()
+        {
+            await Install(Package("100", actions: ""));
+            File.WriteAllText(Path.Combine(InstallPath, "old.dll"), "");
+
+            var recorder = await Install(Package("101"));
+
+            Assert.StartsWith("success: Installation succeeded", recorder.Last);
+            Assert.False(File.Exists(Path.Combine(InstallPath, "old.dll")));
+            Assert.Equal("101", D4WEnvironment.FromRegistry().Version);
+            Assert.Equal(Path.Combine(InstallPath, "Docker for Windows.exe"), RunValue());
+        }
+
+        [Fact]
+        public async Task Uninstall_RemovesFilesRunValueAndRegistration()
+        {
+            await Install(Package("100"));
+
+            var recorder = await Run(new UninstallWorkflow(LogManager, uninstallFirst: false));
+
+            Assert.Equal("success: Uninstallation succeeded: ", recorder.Last);
+            Assert.False(File.Exists(Path.Combine(InstallPath, "resources", "bin", "docker.exe")));
+            Assert.False(File.Exists(Path.Combine(InstallPath, "installationmanifest.json")));
+            Assert.Null(RunValue());
+            Assert.Null(D4WEnvironment.FromRegistry());
+        }
+
+        [Fact]
+        public async Task Uninstall_WhenNothingInstalled_ReportsFailure()
+        {
+            var recorder = await Run(new UninstallWorkflow(LogManager, uninstallFirst: false));
+
+            Assert.Equal("failure: Uninstallation failed: Docker for Windows is not installed", recorder.Last);
+        }
+    }
+}
