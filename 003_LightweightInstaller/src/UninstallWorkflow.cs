@@ -18,7 +18,7 @@ namespace LightweightInstaller
         readonly ILog _log;
         readonly bool _uninstallFirst;
 
-        public string Title => "Uninstalling Docker for Windows";
+        public string Title => "Uninstalling";
 
         /// <summary>
         /// What the next install gets; set once the uninstall succeeded.
@@ -53,7 +53,7 @@ namespace LightweightInstaller
             {
                 if (env == null)
                 {
-                    throw new InvalidOperationException("Docker for Windows is not installed");
+                    throw new InvalidOperationException("Nothing is installed");
                 }
                 _callback.SetProgressState(progress);
                 _log.LogOut($"Uninstalling {env.DisplayVersion} ({env.Version}) from {env.BasePath}");

@@ -17,7 +17,7 @@ namespace Docker.Tests.Installer
             Assert.Equal("options: Start at login", recorder.Calls[0]);
             Assert.Equal($"success: Installation succeeded: {Path.Combine(InstallPath, "Docker for windows.exe")}", recorder.Last);
             Assert.Equal("cli", File.ReadAllText(Path.Combine(InstallPath, "resources", "bin", "docker.exe")));
-            Assert.Equal(Path.Combine(InstallPath, "Docker for Windows.exe"), RunValue());
+            Assert.Equal(Path.Combine(InstallPath, "App.exe"), RunValue());
             var env = D4WEnvironment.FromRegistry();
             Assert.Equal(("100", "1.0.100", InstallPath), (env.Version, env.DisplayVersion, env.BasePath));
             Assert.Contains("\"version\": \"100\"", File.ReadAllText(Path.Combine(InstallPath, "installationmanifest.json")));
@@ -58,7 +58,7 @@ namespace Docker.Tests.Installer
 
             Assert.StartsWith("failure: Installation failed: ", recorder.Last);
             Assert.False(File.Exists(Path.Combine(InstallPath, "resources", "bin", "docker.exe")));
-            Assert.False(File.Exists(Path.Combine(InstallPath, "Docker for Windows.exe")));
+            Assert.False(File.Exists(Path.Combine(InstallPath, "App.exe")));
             Assert.False(File.Exists(Path.Combine(InstallPath, "Docker for windows Installer.exe")));
             Assert.Null(RunValue());
             Assert.Null(D4WEnvironment.FromRegistry());
@@ -75,7 +75,7 @@ namespace Docker.Tests.Installer
             Assert.StartsWith("success: Installation succeeded", recorder.Last);
             Assert.False(File.Exists(Path.Combine(InstallPath, "old.dll")));
             Assert.Equal("101", D4WEnvironment.FromRegistry().Version);
-            Assert.Equal(Path.Combine(InstallPath, "Docker for Windows.exe"), RunValue());
+            Assert.Equal(Path.Combine(InstallPath, "App.exe"), RunValue());
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace Docker.Tests.Installer
         {
             var recorder = await Run(new UninstallWorkflow(LogManager, uninstallFirst: false));
 
-            Assert.Equal("failure: Uninstallation failed: Docker for Windows is not installed", recorder.Last);
+            Assert.Equal("failure: Uninstallation failed: Nothing is installed", recorder.Last);
         }
     }
 }

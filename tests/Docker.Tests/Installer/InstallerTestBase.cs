@@ -23,7 +23,7 @@ namespace Docker.Tests.Installer
     public abstract class InstallerTestBase : IDisposable
     {
         protected const string RunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-        protected const string AutoStartJson = @"{ ""type"": ""autostart"", ""exe"": ""Docker for Windows.exe"", ""description"": ""Start at login"", ""optional"": true }";
+        protected const string AutoStartJson = @"{ ""type"": ""autostart"", ""exe"": ""App.exe"", ""description"": ""Start at login"", ""optional"": true }";
         readonly string _oldProgramFiles = Environment.GetEnvironmentVariable("PROGRAMFILES");
         readonly string _oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         readonly string _oldAppData = Environment.GetEnvironmentVariable("APPDATA");
@@ -52,7 +52,7 @@ namespace Docker.Tests.Installer
             File.WriteAllText(Path.Combine(source, "installationmanifest.json"),
                 $@"{{ ""version"": ""{version}"", ""displayVersion"": ""1.0.{version}"", ""channel"": ""test"", ""channelUrl"": ""http://127.0.0.1/"",
                      ""prerequisites"": [ {prerequisites} ], ""actions"": [ {actions} ] }}");
-            File.WriteAllText(Path.Combine(source, "Docker for Windows.exe"), "program");
+            File.WriteAllText(Path.Combine(source, "App.exe"), "program");
             File.WriteAllText(Path.Combine(source, "resources", "bin", "docker.exe"), "cli");
             var zip = source + ".zip";
             new FastZip().CreateZip(zip, source, true, null);
@@ -74,7 +74,7 @@ namespace Docker.Tests.Installer
         {
             using (var key = Registry.CurrentUser.OpenSubKey(RunKey))
             {
-                return key?.GetValue("Docker for Windows");
+                return key?.GetValue("App");
             }
         }
 
@@ -83,7 +83,7 @@ namespace Docker.Tests.Installer
             RegisterProductStep.Unregister();
             using (var key = Registry.CurrentUser.CreateSubKey(RunKey))
             {
-                key.DeleteValue("Docker for Windows", false);
+                key.DeleteValue("App", false);
             }
         }
 
