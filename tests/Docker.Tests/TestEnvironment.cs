@@ -28,6 +28,7 @@ namespace Docker.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("DOCKER_CONFIG", Path.Combine(Root, "dockerconfig"));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Root, true);
         }
     }
 }
