@@ -7,7 +7,7 @@ namespace Docker.WPF
         /// </summary>
         private static (Severity, string) SanitizeValue(string value)
         {
-            return (Severity.NoError, "");
+            return NoError;
         }
     }
 }

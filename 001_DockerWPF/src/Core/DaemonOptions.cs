@@ -2,6 +2,6 @@ namespace Docker.Core
 {
     public class DaemonOptions
     {
-        public static string Default => "{}";
+        public static string Default => @"{""registry-mirrors"":[],""insecure-registries"":[],""debug"":true,""experimental"":true}";
     }
 }
