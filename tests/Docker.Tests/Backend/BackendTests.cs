@@ -16,7 +16,7 @@ namespace Docker.Tests.Backend
     public class BackendTests
     {
         [Fact]
-        public void ActionsAndDriverClientReachTheBackend()
+        public async Task ActionsAndDriverClientReachTheBackend()
         {
             using (var backend = new BackendStub())
             {
@@ -24,9 +24,9 @@ namespace Docker.Tests.Backend
                 var settingsLoader = new SettingsLoader();
                 var actions = new Actions(client, settingsLoader);
 
-                Assert.True(actions.RestartVm(s => s.DiskPath = "restarted").Wait(10000));
+                await actions.RestartVm(s => s.DiskPath = "restarted");
                 Assert.Equal("restarted", settingsLoader.Get().DiskPath);
-                Assert.True(actions.RestartDaemon("{\"debug\":true}").Wait(10000));
+                await actions.RestartDaemon("{\"debug\":true}");
                 new DriverClient(client).ToggleShowKubernetesSystemContainers(true);
                 Assert.Equal(64L << 30, actions.GetVhdSize("disk.vhdx"));
                 Assert.True(actions.LinuxBackendStarted());
@@ -73,7 +73,7 @@ namespace Docker.Tests.Backend
         }
 
         [Fact]
-        public void ServerStreamsWaitTogetherOnOneName()
+        public async Task ServerStreamsWaitTogetherOnOneName()
         {
             var name = "pipe-test-" + Guid.NewGuid().ToString("N");
             var servers = Enumerable.Range(0, 3).Select(_ => PipeHelper.NewServerStream(name, new DockerUsersGroup().Sid)).ToList();
@@ -81,7 +81,7 @@ namespace Docker.Tests.Backend
             var clients = servers.Select(_ => new NamedPipeClientStream(".", name, PipeDirection.InOut)).ToList();
             clients.ForEach(c => c.Connect(5000));
 
-            Assert.True(Task.WaitAll(connections, 5000));
+            await Task.WhenAll(connections);
             clients.Concat<Stream>(servers).ToList().ForEach(s => s.Dispose());
         }
     }
