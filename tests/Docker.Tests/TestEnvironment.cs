@@ -28,6 +28,7 @@ namespace Docker.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("DOCKER_CONFIG", Path.Combine(Root, "dockerconfig"));
+            Environment.SetEnvironmentVariable("ADVAPI32_CREDENTIALS_DIR", Path.Combine(Root, "credentials"));
         }
     }
 }

@@ -165,7 +165,7 @@ namespace Docker.WPF.DockerHub
             LoginResponse resp;
 
             // A null response means the login failed; nothing is stored and null is returned.
-            resp = await _httpClientHelper.DoJsonRequestAsync<LoginResponse>(@"https://hub.docker.com/v2/users/login", dict);
+            resp = await _httpClientHelper.DoJsonRequestAsync<LoginResponse>(Urls.Hub + "/v2/users/login", dict);
 
             if (resp == null)
                 return null;

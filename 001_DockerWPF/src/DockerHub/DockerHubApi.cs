@@ -91,7 +91,7 @@ namespace Docker.WPF.DockerHub
 
         public async Task<PaginatedResult<Organization>> GetTop25OrganizationsAsync()
         {
-            return await _httpClientHelper.GetAndReadAsync<PaginatedResult<Organization>>("https://hub.docker.com/v2/user/orgs/");
+            return await _httpClientHelper.GetAndReadAsync<PaginatedResult<Organization>>(Urls.Hub + "/v2/user/orgs/");
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace Docker.WPF.DockerHub
         {
             return
                 await _httpClientHelper.GetAndReadAsync<PaginatedResult<Repo>>(
-                    $"https://hub.docker.com/v2/repositories/{System.Uri.EscapeDataString(orgName ?? _username)}/");
+                    $"{Urls.Hub}/v2/repositories/{System.Uri.EscapeDataString(orgName ?? _username)}/");
         }
 
         /// <summary>
