@@ -82,13 +82,44 @@ namespace Docker.Tests.Credentials
         [Fact]
         public async Task ClientLoginToTheHubSignsInAndKeepsTheToken()
         {
-            ClientLogin("alice-password", HubAddress);
+            ClientLogin(HubAddress);
 
-            var token = await Eventually(() => _manager.LoadOauthCredentials());
+            await Eventually(() => _manager.LoadOauthCredentials() != null);
+            var token = _manager.LoadOauthCredentials();
             Assert.Equal("alice", token.User);
             Assert.Equal("alice", _analytics.Username);
             var repos = await new DockerHubApi(token, _container.Get<IHttpClientHelper>()).GetTop25ReposAsync();
             Assert.Equal(new[] { "web" }, repos.Results.Select(r => r.Name));
+        }
+
+        [Fact]
+        public async Task ClientLogoutFromTheHubSignsOut()
+        {
+            ClientLogin(HubAddress);
+            await Eventually(() => _manager.LoadOauthCredentials() != null);
+
+            File.WriteAllText(Paths.DockerClientConfigFile, "{\"auths\": {}}");
+
+            await Eventually(() => _manager.LoadOauthCredentials() == null);
+        }
+
+        [Fact]
+        public void StoredHubLoginIsHiddenAfterAnExplicitSignOut()
+        {
+            HelperStore(HubAddress);
+            Assert.Equal("alice-password", _manager.LoadHubCredentials().Password);
+
+            var settings = new SettingsLoader();
+            settings.SaveChanges(s => s.SwarmFederationExplicitlyLoggedOut = true);
+            try
+            {
+                Assert.Null(_manager.LoadHubCredentials());
+                Assert.Equal("alice", _manager.LoadHubCredentials(respectLoggedOutPolicy: false).User);
+            }
+            finally
+            {
+                settings.SaveChanges(s => s.SwarmFederationExplicitlyLoggedOut = false);
+            }
         }
 
         [Fact]
@@ -132,8 +163,8 @@ namespace Docker.Tests.Credentials
         [Fact]
         public async Task LocalUserCleanupErasesLoginsConfigAndToken()
         {
-            ClientLogin("alice-password", HubAddress, "registry.example.com");
-            await Eventually(() => _manager.LoadOauthCredentials());
+            ClientLogin(HubAddress, "registry.example.com");
+            await Eventually(() => _manager.LoadOauthCredentials() != null);
 
             _container.Get<LocalUserCleanup>().Proceed();
 
@@ -146,24 +177,27 @@ namespace Docker.Tests.Credentials
         /// What the client does on login: the helper stores each server's login, then config.json
         /// lists the servers under "auths".
         /// </summary>
-        private static void ClientLogin(string password, params string[] servers)
+        private static void ClientLogin(params string[] servers)
         {
             foreach (var server in servers)
             {
-                Assert.Equal(0, Helper("store", JsonConvert.SerializeObject(new { ServerURL = server, Username = "alice", Secret = password })).ExitCode);
+                HelperStore(server);
             }
             File.WriteAllText(Paths.DockerClientConfigFile, JsonConvert.SerializeObject(new { auths = servers.ToDictionary(s => s, s => new object()), credsStore = "wincred" }));
         }
 
+        private static void HelperStore(string server) =>
+            Helper("store", JsonConvert.SerializeObject(new { ServerURL = server, Username = "alice", Secret = "alice-password" }));
+
         private static Cmd.Result Helper(string command, string input) => new Cmd().Run(Paths.DockerWincred, command, input, 5000);
 
-        private static async Task<T> Eventually<T>(Func<T> probe) where T : class
+        private static async Task Eventually(Func<bool> condition)
         {
-            for (var i = 0; i < 100 && probe() == null; i++)
+            for (var i = 0; i < 100 && !condition(); i++)
             {
                 await Task.Delay(100);
             }
-            return probe() ?? throw new TimeoutException();
+            Assert.True(condition());
         }
 
         private class RecordingAnalytics : IAnalytics
