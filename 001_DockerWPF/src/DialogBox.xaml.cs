@@ -1,9 +1,12 @@
-using System;
 using System.Windows;
 using System.Windows.Documents;
+using Docker.Core;
 
 namespace Docker.WPF
 {
+    /// <summary>
+    /// The dialog behind every *Box: Cancel (or Escape, or closing the window) answers false.
+    /// </summary>
     public partial class DialogBox : Window
     {
         public DialogBox()
@@ -13,22 +16,58 @@ namespace Docker.WPF
 
         public string Description
         {
-            set => throw new NotImplementedException();
+            set => RichDescription = new[] { new Paragraph(new Run(value)) };
         }
 
         public Paragraph[] RichDescription
         {
-            set => throw new NotImplementedException();
+            set
+            {
+                DescriptionBox.Document.Blocks.Clear();
+                DescriptionBox.Document.Blocks.AddRange(value);
+            }
         }
 
-        public void ShowOk() => throw new NotImplementedException();
+        public void ShowOk()
+        {
+            CancelButton.Visibility = Visibility.Collapsed;
+            ShowDialog();
+        }
 
-        public bool ShowYesNo() => throw new NotImplementedException();
+        public bool ShowYesNo()
+        {
+            return ShowDialog() == true;
+        }
 
-        public bool ShowYesNoIfNotAutoConfirmed(string settingName) => throw new NotImplementedException();
+        /// <summary>
+        /// settingName names a bool of Settings; when it is false the dialog is not shown and the
+        /// answer is yes. Ticking the check box and confirming saves it false.
+        /// </summary>
+        public bool ShowYesNoIfNotAutoConfirmed(string settingName)
+        {
+            var settingsLoader = new SettingsLoader();
+            var setting = typeof(Settings).GetProperty(settingName);
+            if (!(bool)setting.GetValue(settingsLoader.Get()))
+            {
+                return true;
+            }
 
-        private void OnOk(object sender, RoutedEventArgs e) => throw new NotImplementedException();
+            DoNotShowAgain.Visibility = Visibility.Visible;
+            if (!ShowYesNo())
+            {
+                return false;
+            }
 
-        private void OnCancel(object sender, RoutedEventArgs e) => throw new NotImplementedException();
+            if (DoNotShowAgain.IsChecked == true)
+            {
+                settingsLoader.SaveChanges(settings => setting.SetValue(settings, false));
+            }
+            return true;
+        }
+
+        private void OnOk(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

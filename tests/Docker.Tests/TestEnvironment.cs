@@ -28,6 +28,9 @@ namespace Docker.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "appdata"));
             Environment.SetEnvironmentVariable("DOCKER_CONFIG", Path.Combine(Root, "dockerconfig"));
+            // Analytics and diagnostics uploads go to a closed port on this machine.
+            Environment.SetEnvironmentVariable("DOCKER_ANALYTICS_URL", "http://127.0.0.1:9");
+            Environment.SetEnvironmentVariable("DOCKER_DIAGNOSTICS_URL", "http://127.0.0.1:9");
         }
     }
 }
