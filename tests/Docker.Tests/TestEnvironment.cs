@@ -31,6 +31,7 @@ namespace Docker.Tests
             // Analytics and diagnostics uploads go to a closed port on this machine.
             Environment.SetEnvironmentVariable("DOCKER_ANALYTICS_URL", "http://127.0.0.1:9");
             Environment.SetEnvironmentVariable("DOCKER_DIAGNOSTICS_URL", "http://127.0.0.1:9");
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Root, true);
         }
     }
 }
