@@ -50,7 +50,7 @@ namespace Docker.Core
 
         public void RunWindowed(string path, string args)
         {
-            Process.Start(new ProcessStartInfo(path, args ?? "") { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(path, args) { UseShellExecute = true });
         }
     }
 }
