@@ -1,4 +1,4 @@
-using System;
+using System.Linq;
 using System.Reflection;
 
 namespace Docker.Core
@@ -8,7 +8,12 @@ namespace Docker.Core
     /// </summary>
     public class AssemblyVersion : IVersion
     {
-        public string Informational => throw new NotImplementedException();
-        public int BuildNumber => throw new NotImplementedException();
+        public string Informational => typeof(AssemblyVersion).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+        public int BuildNumber => int.Parse(Metadata("BuildNumber"));
+
+        internal static string Metadata(string key)
+        {
+            return typeof(AssemblyVersion).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value;
+        }
     }
 }

@@ -1,9 +1,13 @@
-using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
 
 namespace Docker.Core
 {
+    /// <summary>
+    /// Read from the components file shipped in the program's resources folder.
+    /// </summary>
     public class ComponentVersions
     {
-        public string Edition => throw new NotImplementedException();
+        public string Edition => (string)JObject.Parse(File.ReadAllText(Paths.InResourcesDir("components.json")))["edition"];
     }
 }

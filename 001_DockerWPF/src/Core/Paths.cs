@@ -37,6 +37,11 @@ namespace Docker.Core
             return Path.Combine(AppData, "version-packs", version);
         }
 
+        /// <summary>
+        /// The installed version packs and each one's disk (VersionPackConfig as JSON).
+        /// </summary>
+        public static string VersionPackConfigFile => Path.Combine(AppData, "version-packs.json");
+
         public static string EnsureParentDirectoryIsCreated(string file)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
