@@ -22,7 +22,8 @@ namespace Docker.WPF
         public static void Main(string[] args)
         {
             var options = new CommandLineOptions(args);
-            var container = NewContainer(options);
+            var container = new Container();
+            RegisterInstances(container, options);
             Wire(container);
 
             using (var cancel = new CancellationTokenSource())
@@ -49,17 +50,15 @@ namespace Docker.WPF
         }
 
         /// <summary>
-        /// The container with the instances the start itself creates.
+        /// Registers the instances the start itself creates.
         /// </summary>
-        public static Container NewContainer(CommandLineOptions options)
+        public static void RegisterInstances(Container container, CommandLineOptions options)
         {
-            var container = new Container();
             container.Register(options);
             container.Register(new Cmd());
             container.Register(new Mediator<DockerLoginCredential>());
             container.Register(new Mediator<Auth>());
             container.Register<IActions>(container.Get<Actions>());
-            return container;
         }
 
         /// <summary>
