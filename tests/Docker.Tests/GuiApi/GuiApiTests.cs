@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Docker.Core;
 using Docker.Core.VersionPacks;
 using Docker.Tests.Backend;
@@ -61,22 +60,21 @@ namespace Docker.Tests.GuiApi
         }
 
         [Fact]
-        public void KubernetesEnableStartsItAndSavesBothFlags()
+        public void KubernetesEnableThenStateRunningSavesBothFlags()
         {
             File.Delete(Paths.SettingsFile);
             using (var backend = new BackendStub())
             using (var api = new GuiApiConnection(backend))
             {
                 api.Send(new { command = "kubernetes", enable = true });
+                api.Send(new { command = "kubernetesstate", setState = "running" });
 
+                Assert.Equal("running", (string)api.Request(new { command = "kubernetesstate", getState = "state" })["state"]);
                 Assert.NotNull(backend.LoggedRequest("StartKubernetes"));
-                for (var i = 0; i < 50 && !new SettingsLoader().Get().KubernetesEnabled; i++)
-                {
-                    Thread.Sleep(100);
-                }
-                Assert.True(api.Container.Get<IKubernetesState>().IsFeatureEnabled());
-                Assert.True(new SettingsLoader().Get().KubernetesInitialInstallPerformed);
             }
+            var settings = new SettingsLoader().Get();
+            Assert.True(settings.KubernetesEnabled);
+            Assert.True(settings.KubernetesInitialInstallPerformed);
         }
 
         [Fact]
