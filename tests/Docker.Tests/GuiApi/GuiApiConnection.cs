@@ -27,6 +27,7 @@ namespace Docker.Tests.GuiApi
 
         public GuiApiConnection(BackendStub backend = null)
         {
+            File.Delete(Paths.SettingsFile);
             Container = new Container();
             if (backend != null)
             {

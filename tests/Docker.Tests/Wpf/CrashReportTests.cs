@@ -18,7 +18,7 @@ namespace Docker.Tests.Wpf
         [Fact]
         public void GatherDiagnosticsZipsTheLogAndSettingsUnderANewId()
         {
-            new SettingsLoader().SaveChanges(s => s.VersionPack = "gathered-pack");
+            new SettingsLoader().SaveChanges(s => s.ProxyExclude = "gathered.example");
             var id = new CrashReport().GatherDiagnostics();
             var zipPath = Path.Combine(Path.GetTempPath(), id + ".zip");
             try
@@ -26,7 +26,7 @@ namespace Docker.Tests.Wpf
                 using (var zip = new ZipFile(zipPath))
                 {
                     Assert.Contains($"Gathering diagnostics into {zipPath}", Read(zip, "log.txt"));
-                    Assert.Contains("gathered-pack", Read(zip, "settings.json"));
+                    Assert.Contains("gathered.example", Read(zip, "settings.json"));
                 }
             }
             finally
