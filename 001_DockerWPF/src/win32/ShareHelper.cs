@@ -13,7 +13,7 @@ namespace Docker.WPF.win32
     /// </summary>
     public class ShareHelper : IShareHelper
     {
-        private const string CredentialTarget = "Docker file sharing";
+        internal const string CredentialTarget = "Docker file sharing";
 
         private readonly IBackendClient _backendClient;
         private readonly ISharedDrives _sharedDrives;

@@ -1,5 +1,8 @@
 using System;
+using System.Text;
 using System.Threading.Tasks;
+using Docker.Win32Helpers;
+using Docker.WPF.win32;
 using Windows.UI.Notifications;
 using Xunit;
 
@@ -8,6 +11,21 @@ namespace Docker.Tests.Systray
     public class SystrayRemoteTests
     {
         private const string ShareRoot = "{\"action\":1,\"arguments\":[\"/\"]}";
+
+        [Fact]
+        public async Task UnattendedShareMountsTheDriveWithTheStoredCredentialAndRecordsIt()
+        {
+            var store = new CredentialStore(ShareHelper.CredentialTarget);
+            store.Store(new StoredCredentials { Login = "alice", EncryptedPassword = Encoding.UTF8.GetBytes("secret") });
+            using (var host = new SystrayRemoteHost(true))
+            {
+                Assert.Equal(0, await host.Send(ShareRoot));
+                Assert.True(host.SharedDrives.List()["/"]);
+                Assert.Contains("{\"drive\":\"/\",\"user\":\"alice\",\"password\":\"***\"}", host.Backend.LoggedRequest("Mount"));
+            }
+            new ShareHelper(null, null).ResetCredential();
+            Assert.False(store.TryLoad(out _));
+        }
 
         [Fact]
         public async Task AlreadySharedDriveSucceedsWithoutTheBackend()
@@ -21,6 +39,19 @@ namespace Docker.Tests.Systray
         }
 
         [Theory]
+        [InlineData("--result", "Mount=firewall", 3)]
+        [InlineData("--error", "Mount=access denied", 4)]
+        public async Task FailedMountIsReportedAndNotRecorded(string option, string answer, int status)
+        {
+            using (var host = new SystrayRemoteHost(true, option, answer))
+            {
+                Assert.Equal(status, await host.Send(ShareRoot));
+                Assert.False(host.SharedDrives.List().ContainsKey("/"));
+            }
+        }
+
+        [Theory]
+        [InlineData("ok", 0)]
         [InlineData("cancel", 2)]
         [InlineData(null, 2)]
         public async Task ToastAnswerDecidesTheShare(string activation, int status)
