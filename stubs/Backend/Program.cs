@@ -120,7 +120,7 @@ namespace Backend
             var action = (string)request["action"];
             var arguments = request["arguments"] as JObject;
             var logged = (JObject)arguments?.DeepClone();
-            if (logged?["password"] != null)
+            if (logged?["password"]?.Type == JTokenType.String)
             {
                 logged["password"] = "***";
             }
