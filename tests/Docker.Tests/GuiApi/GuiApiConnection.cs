@@ -22,12 +22,15 @@ namespace Docker.Tests.GuiApi
     {
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
         private readonly NamedPipeClientStream _pipe;
+        private readonly string _dockerConfig = Environment.GetEnvironmentVariable("DOCKER_CONFIG");
 
         public Container Container { get; }
 
         public GuiApiConnection(BackendStub backend = null)
         {
             File.Delete(Paths.SettingsFile);
+            // The login sync watches the client's config folder for good: give it one of its own.
+            Environment.SetEnvironmentVariable("DOCKER_CONFIG", Path.Combine(TestEnvironment.Root, Guid.NewGuid().ToString("N")));
             Container = new Container();
             if (backend != null)
             {
@@ -87,6 +90,7 @@ namespace Docker.Tests.GuiApi
         {
             _pipe.Dispose();
             _cancel.Cancel();
+            Environment.SetEnvironmentVariable("DOCKER_CONFIG", _dockerConfig);
         }
     }
 }
