@@ -21,12 +21,7 @@ namespace Docker.Tests.Backend
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Backend.exe");
             var arguments = string.Join(" ", new[] { PipeName }.Concat(options).Select(a => "\"" + a + "\""));
-            var start = Type.GetType("Mono.Runtime") != null
-                ? new ProcessStartInfo("mono", $"\"{exe}\" {arguments}")
-                : new ProcessStartInfo(exe, arguments);
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            _process = Process.Start(start);
+            _process = Process.Start(new ProcessStartInfo(exe, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
             _process.OutputDataReceived += (s, e) => { lock (_log) { if (e.Data != null) _log.Add(e.Data); } };
             _process.BeginOutputReadLine();
         }

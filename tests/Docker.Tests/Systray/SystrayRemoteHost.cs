@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Docker.Core;
@@ -39,22 +38,15 @@ namespace Docker.Tests.Systray
         /// <summary>
         /// Sends one request and answers the reply's status code.
         /// </summary>
-        public async Task<int> Send(string json)
+        public Task<int> Send(string json)
         {
-            using (var pipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut, PipeOptions.Asynchronous))
+            return Task.Run(() =>
             {
-                pipe.Connect(5000);
-                var request = Encoding.UTF8.GetBytes(json);
-                await pipe.WriteAsync(BitConverter.GetBytes(request.Length), 0, 4);
-                await pipe.WriteAsync(request, 0, request.Length);
-                var reply = new byte[4096];
-                var read = 0;
-                while (read < 4 || read < 4 + BitConverter.ToInt32(reply, 0))
+                using (var client = new FramedPipeClient(PipeName))
                 {
-                    read += await pipe.ReadAsync(reply, read, reply.Length - read);
+                    return (int)client.Request(JToken.Parse(json))["status_code"];
                 }
-                return (int)JObject.Parse(Encoding.UTF8.GetString(reply, 4, read - 4))["status_code"];
-            }
+            });
         }
 
         public void Dispose()
