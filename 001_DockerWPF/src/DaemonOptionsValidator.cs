@@ -266,7 +266,7 @@ namespace Docker.WPF
                 long.Parse(bytes[1]) << 16 |
                 long.Parse(bytes[2]) << 8 |
                 long.Parse(bytes[3]);
-            var lastIPThatCanBelongToSubnetwork = 0xFFFFFFFF >> maskSize;
+            var lastIPThatCanBelongToSubnetwork = 0xFFFFFFFFL >> maskSize;
             if ((ipBytesAsLong & lastIPThatCanBelongToSubnetwork) != 0)
             {
                 return (Severity.Error, $"Invalid range for \"{ip}\"");

@@ -16,10 +16,14 @@ namespace LightweightInstaller
         public string Version { get; set; }
 
         /// <summary>
-        /// Returns the file written, or "" when it could not be written.
+        /// Returns the file written, or "" when nothing was removed or it could not be written.
         /// </summary>
         public string Serialize(ILog log)
         {
+            if (Version == null)
+            {
+                return "";
+            }
             try
             {
                 var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".json");

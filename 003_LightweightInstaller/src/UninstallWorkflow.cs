@@ -51,6 +51,11 @@ namespace LightweightInstaller
             var progress = new WizardProgress(env?.DisplayVersion ?? "") { MainText = "Uninstalling..." };
             try
             {
+                if (env == null && _uninstallFirst)
+                {
+                    Info = new UninstallInfo();
+                    return;
+                }
                 if (env == null)
                 {
                     throw new InvalidOperationException("Nothing is installed");

@@ -78,6 +78,7 @@ namespace LightweightInstaller
             ResultTitle.Text = string.IsNullOrEmpty(version) ? title : $"{title} (version {version})";
             ResultDetails.Text = details;
             ShowPanel(ResultPanel);
+            Show();
         }
 
         public bool AskForConfirmation(string message, string title)

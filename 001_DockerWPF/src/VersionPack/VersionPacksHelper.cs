@@ -82,7 +82,7 @@ namespace Docker.WPF.VersionPack
         public Task EnableVersionPack(string version)
         {
             _logger.Info("Enabling version pack: " + version);
-            return _taskQueue.Queue(async () => await DoEnableVersionPack(version));
+            return _taskQueue.Queue(() => DoEnableVersionPack(version).Wait());
         }
 
         private Task DoEnableVersionPack(string version)

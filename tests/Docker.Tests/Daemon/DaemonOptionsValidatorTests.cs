@@ -40,6 +40,7 @@ namespace Docker.Tests.Daemon
         [InlineData("windows", @"{""hosts"":[""tcp://0.0.0.0:2375""]}", @"""hosts"" :  Cannot be used in Docker for Windows")]
         [InlineData("windows", @"{""debug"":true,""bip"":""10.0.0.1/24""}", @"""bip"" :  Invalid option")]
         [InlineData("linux", @"{""debug"":""yes""}", @"""debug"" :  Must be a boolean")]
+        [InlineData("linux", @"{""fixed-cidr"":""10.0.0.1/32"",""insecure-registries"":[""10.1.2.3/32""],""debug"":""yes""}", @"""debug"" :  Must be a boolean")]
         [InlineData("linux", @"{""log-opts"":[]}", @"""log-opts"" :  Type not valid")]
         [InlineData("windows", @"{""labels"":[""a=b"",1]}", @"""labels"" :  Must be a string array")]
         [InlineData("linux", "{\n  \"debug\": tru\n}", "Near 'debug' Line: 2, Column: 14")]

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Docker.Core;
 using Docker.Core.VersionPacks;
 using Docker.Tests.Backend;
@@ -105,6 +106,18 @@ namespace Docker.Tests.GuiApi
             Assert.Equal(Path.Combine(source, "disk.vhdx"), settings.DiskPath);
             File.Delete(Paths.VersionPackConfigFile);
             File.Delete(Paths.SettingsFile);
+        }
+
+        [Fact]
+        public async Task EnableVersionPackWithABackendErrorGivesFalse()
+        {
+            File.Delete(Paths.SettingsFile);
+            using (var backend = new BackendStub("--error", "EnableVersionPack=disk-full"))
+            using (var api = new GuiApiConnection(backend))
+            {
+                Assert.False(await (Task<bool>)api.Container.Get<IVersionPacksHelper>().EnableVersionPack("vp-x"));
+            }
+            Assert.False(File.Exists(Paths.SettingsFile));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using LightweightInstaller;
 using Xunit;
@@ -76,6 +77,15 @@ namespace Docker.Tests.Installer
             Assert.False(File.Exists(Path.Combine(InstallPath, "old.dll")));
             Assert.Equal("101", D4WEnvironment.FromRegistry().Version);
             Assert.Equal(Path.Combine(InstallPath, "App.exe"), RunValue());
+        }
+
+        [Fact]
+        public async Task Install_ExePackageWithNothingInstalled_StartsItWithInstall()
+        {
+            var recorder = await Install(Docker.Core.Paths.DockerWincred);
+
+            Assert.Equal(new[] { "hide", "close" }, recorder.Calls);
+            Assert.Matches(@"Executing: .*\.exe install $", File.ReadAllLines(Path.Combine(Root, "install.log")).Last(l => l.Contains("Executing: ")));
         }
 
         [Fact]
