@@ -16,7 +16,7 @@ namespace Docker.WPF
         /// </summary>
         public const string GuiApiPipe = "dockerGuiApi";
 
-        private static readonly ILogger Log = new Logger(typeof(Program));
+        private static readonly ILogger _log = new Logger(typeof(Program));
 
         [STAThread]
         public static void Main(string[] args)
@@ -32,7 +32,7 @@ namespace Docker.WPF
                 {
                     container.Get<IGuiApiServer>().Start(cancel.Token, GuiApiPipe);
                     container.Get<ISystrayRemote>().Start(cancel.Token);
-                    Log.Info($"Started, GUI API on pipe {GuiApiPipe}");
+                    _log.Info($"Started, GUI API on pipe {GuiApiPipe}");
                 };
                 if (options.Unattended)
                 {
@@ -43,7 +43,7 @@ namespace Docker.WPF
                 {
                     RunApplication(startServers);
                 }
-                Log.Info("Stopping");
+                _log.Info("Stopping");
                 cancel.Cancel();
             }
             GC.KeepAlive(container);

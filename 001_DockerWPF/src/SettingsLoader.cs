@@ -12,11 +12,11 @@ namespace Docker.WPF
     /// </summary>
     public class SettingsLoader : ISettingsLoader
     {
-        private static readonly object FileLock = new object();
+        private static readonly object _fileLock = new object();
 
         public Settings Get()
         {
-            lock (FileLock)
+            lock (_fileLock)
             {
                 if (!File.Exists(Paths.SettingsFile))
                 {
@@ -33,7 +33,7 @@ namespace Docker.WPF
 
         public void SaveChanges(Action<Settings> changes, IAnalytics analytics = null)
         {
-            lock (FileLock)
+            lock (_fileLock)
             {
                 var settings = Get();
                 changes(settings);
@@ -44,7 +44,7 @@ namespace Docker.WPF
 
         public void Delete(bool keepCurrentEngineInfo = false)
         {
-            lock (FileLock)
+            lock (_fileLock)
             {
                 var engineMode = Get().EngineMode;
                 File.Delete(Paths.SettingsFile);

@@ -17,8 +17,8 @@ namespace Docker.Tests
             drives.SetShared("C", true);
             drives.SetShared("D", false);
 
-            Assert.Equal(true, drives.List()["C"]);
-            Assert.Equal(false, drives.List()["D"]);
+            Assert.True(drives.List()["C"]);
+            Assert.False(drives.List()["D"]);
             Assert.True((bool)JObject.Parse(File.ReadAllText(Paths.SettingsFile))["SharedDrives"]["C"]);
         }
 

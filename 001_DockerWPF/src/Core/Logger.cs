@@ -8,7 +8,7 @@ namespace Docker.Core
     /// </summary>
     public class Logger : ILogger
     {
-        private static readonly object FileLock = new object();
+        private static readonly object _fileLock = new object();
         private readonly string _source;
 
         public Logger(Type source)
@@ -25,7 +25,7 @@ namespace Docker.Core
         private void Write(string level, string message)
         {
             var line = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}][{_source,-20}][{level,-7}] {message}";
-            lock (FileLock)
+            lock (_fileLock)
             {
                 Console.WriteLine(line);
                 try

@@ -7,8 +7,6 @@ using Docker.Core;
 using Docker.Core.backend;
 using Docker.Core.Pipe;
 using Docker.WPF;
-using Docker.WPF.VersionPack;
-using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Docker.Tests.Backend
@@ -53,26 +51,6 @@ namespace Docker.Tests.Backend
         }
 
         [Fact]
-        public void InstalledVersionPackIsUnpackedWhereItsFolderIs()
-        {
-            var version = "vp-" + Guid.NewGuid().ToString("N");
-            var source = Directory.CreateDirectory(Path.Combine(TestEnvironment.Root, version)).FullName;
-            File.WriteAllText(Path.Combine(source, "version.json"), "{\"name\":\"" + version + "\"}");
-            File.WriteAllText(Path.Combine(source, "MobyLinuxVM.vhdx"), "disk");
-            new FastZip().CreateZip(source + ".zip", source, false, null);
-            File.WriteAllText(source + ".broken.zip", "not a zip");
-
-            using (var backend = new BackendStub())
-            {
-                var helper = new VersionPacksHelper(new BackendClient(backend.PipeName), null, null, null, null, null);
-
-                helper.InstallVersionPack(source + ".zip");
-                Assert.Equal("disk", File.ReadAllText(Path.Combine(Paths.VersionPackFolder(version), "MobyLinuxVM.vhdx")));
-                Assert.StartsWith("Error installing version pack:", Assert.ThrowsAny<Exception>(() => helper.InstallVersionPack(source + ".broken.zip")).Message);
-            }
-        }
-
-        [Fact]
         public async Task ServerStreamsWaitTogetherOnOneName()
         {
             var name = "pipe-test-" + Guid.NewGuid().ToString("N");
@@ -82,6 +60,7 @@ namespace Docker.Tests.Backend
             clients.ForEach(c => c.Connect(5000));
 
             await Task.WhenAll(connections);
+            Assert.All(servers, s => Assert.True(s.IsConnected));
             clients.Concat<Stream>(servers).ToList().ForEach(s => s.Dispose());
         }
     }

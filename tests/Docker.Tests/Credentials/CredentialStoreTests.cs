@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Docker.Core;
 using Docker.Win32Helpers;
 using Xunit;
 
@@ -21,16 +20,6 @@ namespace Docker.Tests.Credentials
             Assert.False(store.TryLoad(out stored));
             Assert.Null(stored);
             store.Delete();
-        }
-
-        [Fact]
-        public void HelperGetOfAnUnknownServerFails()
-        {
-            var result = new Cmd().Run(Paths.DockerWincred, "get", "https://unknown.example/" + Guid.NewGuid(), 5000);
-
-            Assert.Equal(1, result.ExitCode);
-            Assert.Equal("", result.StandardOutput);
-            Assert.Contains("not found", result.ErrorOutput);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Docker.Tests.Wpf
         }
 
         [Fact]
-        public void UploadPostsTheZipUnderItsIdAndFailsWhenItCannotBeDone()
+        public async Task UploadPostsTheZipUnderItsIdAndFailsWhenItCannotBeDone()
         {
             var report = new CrashReport();
             var id = report.GatherDiagnostics();
@@ -64,8 +64,9 @@ namespace Docker.Tests.Wpf
                     return (context.Request.HttpMethod, context.Request.Url.AbsolutePath, body.ToArray());
                 });
                 report.UploadDiagnostics(id, new CancellationTokenSource());
-                Assert.Equal(("POST", "/upload/" + id), (received.Result.HttpMethod, received.Result.AbsolutePath));
-                Assert.Equal(File.ReadAllBytes(zipPath), received.Result.Item3);
+                var (method, path, body) = await received;
+                Assert.Equal(("POST", "/upload/" + id), (method, path));
+                Assert.Equal(File.ReadAllBytes(zipPath), body);
             }
             finally
             {

@@ -2,7 +2,6 @@
 // only). Show keeps the toast; only a caller's own Activate, Dismiss or Fail raises its events, as
 // a user or the system would on Windows.
 using System;
-using System.Collections.Generic;
 using Windows.Data.Xml.Dom;
 using Windows.Foundation;
 
@@ -31,9 +30,9 @@ namespace Windows.UI.Notifications
             Dismissed?.Invoke(this, new ToastDismissedEventArgs());
         }
 
-        public void Fail(Exception error)
+        public void Fail()
         {
-            Failed?.Invoke(this, new ToastFailedEventArgs(error));
+            Failed?.Invoke(this, new ToastFailedEventArgs());
         }
     }
 
@@ -53,23 +52,10 @@ namespace Windows.UI.Notifications
 
     public sealed class ToastFailedEventArgs
     {
-        public Exception ErrorCode { get; }
-
-        public ToastFailedEventArgs(Exception errorCode)
-        {
-            ErrorCode = errorCode;
-        }
     }
 
     public sealed class ToastNotifier
     {
-        public string ApplicationId { get; }
-
-        public ToastNotifier(string applicationId)
-        {
-            ApplicationId = applicationId;
-        }
-
         public void Show(ToastNotification notification)
         {
             ToastNotificationManager.Shown(notification);
@@ -78,8 +64,6 @@ namespace Windows.UI.Notifications
 
     public static class ToastNotificationManager
     {
-        private static readonly List<ToastNotification> _shown = new List<ToastNotification>();
-
         /// <summary>
         /// Raised for each toast shown, so that a caller can act on it as a user would.
         /// </summary>
@@ -87,26 +71,11 @@ namespace Windows.UI.Notifications
 
         public static ToastNotifier CreateToastNotifier(string applicationId)
         {
-            return new ToastNotifier(applicationId);
-        }
-
-        public static IReadOnlyList<ToastNotification> History
-        {
-            get
-            {
-                lock (_shown)
-                {
-                    return _shown.ToArray();
-                }
-            }
+            return new ToastNotifier();
         }
 
         internal static void Shown(ToastNotification notification)
         {
-            lock (_shown)
-            {
-                _shown.Add(notification);
-            }
             ToastShown?.Invoke(notification);
         }
     }
