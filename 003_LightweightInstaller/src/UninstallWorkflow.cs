@@ -21,7 +21,8 @@ namespace LightweightInstaller
         public string Title => "Uninstalling";
 
         /// <summary>
-        /// What the next install gets; set once the uninstall succeeded.
+        /// What the next install gets; set once the uninstall succeeded, empty when an update finds
+        /// nothing installed.
         /// </summary>
         public UninstallInfo Info { get; private set; }
 
