@@ -46,9 +46,8 @@ namespace Docker.WPF.ClientConfig
                 try
                 {
                     var contents = File.ReadAllText(Paths.DockerClientConfigFile);
-                    // An empty or "null" file deserializes to null, so callers must check the
-                    // result.
-                    config = JsonConvert.DeserializeObject<CliSettings>(contents);
+                    // An empty or "null" file holds no settings, so it loads as the defaults.
+                    config = JsonConvert.DeserializeObject<CliSettings>(contents) ?? new CliSettings();
                 }
                 catch (System.Exception e)
                 {

@@ -133,9 +133,9 @@ namespace Docker.WPF.ClientConfig
                             }
                             catch
                             {
-                                // A failed store lookup aborts the whole pass; servers after it
-                                // are not checked until the next change.
-                                return;
+                                // A failed store lookup skips only this server; it is checked
+                                // again on the next change.
+                                continue;
                             }
                         }
                         else
@@ -195,9 +195,8 @@ namespace Docker.WPF.ClientConfig
                 else
                 {
                     SetCredentialInStore(new DockerLoginCredential(cred));
-                    // Add throws if the server is already listed; the outer lock does not catch
-                    // it.
-                    dockerCLISettings.Auths.Add(cred.Server, new object());
+                    // An entry already listed for the server is replaced.
+                    dockerCLISettings.Auths[cred.Server] = new object();
                 }
 
                 // Points the client at the Windows credential helper so it reads the entry stored

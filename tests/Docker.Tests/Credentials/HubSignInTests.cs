@@ -145,6 +145,20 @@ namespace Docker.Tests.Credentials
             Assert.Equal("wincred", config.CredsStore);
         }
 
+        [Theory]
+        [InlineData("")]
+        [InlineData("{\"auths\": {\"" + HubAddress + "\": {}}}")]
+        public async Task SignInFromTheAppOverAnExistingConfigJsonSavesIt(string config)
+        {
+            Paths.EnsureParentDirectoryIsCreated(Paths.DockerClientConfigFile);
+            File.WriteAllText(Paths.DockerClientConfigFile, config);
+
+            await _manager.ValidateBasicCredentialsAsync(new Credential("alice", "alice-password"));
+
+            Assert.Equal(new[] { HubAddress }, new CliSettings().LoadConfig().Auths.Keys);
+            Assert.Equal("wincred", new CliSettings().LoadConfig().CredsStore);
+        }
+
         [Fact]
         public async Task HubApiListsEveryOrgAcrossPagesAndTheRepos()
         {
