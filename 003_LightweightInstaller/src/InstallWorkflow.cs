@@ -285,8 +285,8 @@ namespace LightweightInstaller
         }
 
         /// <summary>
-        /// Undoes steps newest first; a step that throws stops the loop and leaves older steps in
-        /// place.
+        /// Undoes steps newest first; a step that throws is logged, stops the loop and leaves older
+        /// steps in place, and the failure that led here is still reported.
         /// </summary>
         async Task Rollback()
         {
@@ -299,7 +299,15 @@ namespace LightweightInstaller
             {
                 var step = _doneSteps.Pop();
                 _log.LogOut("Rollbacking component " + step.GetType());
-                await step.UndoAsync();
+                try
+                {
+                    await step.UndoAsync();
+                }
+                catch (Exception ex)
+                {
+                    _log.LogError("Rollback failed", ex);
+                    break;
+                }
             }
         }
 
@@ -333,15 +341,17 @@ namespace LightweightInstaller
 
             var manifest = manifestStep.Manifest;
             _log.LogOut("Checking prerequisites");
-            // A failed prerequisite returns before the manifest step is pushed, so nothing is
-            // rolled back and the exit code stays 0.
+            // A failed prerequisite rolls back the download and sets the exit code to 1; the
+            // manifest step is not pushed yet, as it leaves nothing to undo.
             foreach (var prerequisite in manifest.PreRequisites)
             {
                 if (!prerequisite.IsFullFilled)
                 {
                     _log.LogError("Pre-requisite failed: " + prerequisite.ErrorMessage);
+                    await Rollback();
                     _callback.SetFailureMessage(_progress.Version, "Installation failed: one pre-requisite is not fullfilled",
                         prerequisite.ErrorMessage);
+                    _exitCode = 1;
                     return;
                 }
             }

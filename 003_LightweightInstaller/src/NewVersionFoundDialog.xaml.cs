@@ -1,6 +1,7 @@
 using System.Windows;
 using Microsoft.Win32;
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Text;
 
@@ -57,15 +58,22 @@ namespace LightweightInstaller
         private void btnInstall_Click(object sender, RoutedEventArgs e)
         {
             // Relaunches this same executable elevated to run the install; the dialog then closes
-            // and does not wait for it.
+            // and does not wait for it. A declined elevation prompt closes it as not accepted.
             var exePath = Process.GetCurrentProcess().MainModule.FileName;
             var exeArgs = $"install -package {QuoteArgument(_url)} --confirm --append-logs {_additionalFlags}";
             var ps = new ProcessStartInfo(exePath, exeArgs);
             ps.Verb = "runas";
             ps.UseShellExecute = true;
             _log.LogOut($"Executing: {exePath} {exeArgs}");
-            var pr = Process.Start(ps);
-            Accepted = true;
+            try
+            {
+                var pr = Process.Start(ps);
+                Accepted = true;
+            }
+            catch (Win32Exception ex)
+            {
+                _log.LogError("Install not started", ex);
+            }
             Close();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using LightweightInstaller;
 using Xunit;
@@ -28,10 +29,13 @@ namespace Docker.Tests.Installer
         [Fact]
         public async Task Install_WithUnmetOsPrerequisite_FailsWithItsMessageAndInstallsNothing()
         {
-            var recorder = await Install(Package("100",
-                @"{ ""type"": ""osversion"", ""expression"": "">= 999.0"", ""errorMessage"": ""Needs a newer Windows"" }"));
+            var workflow = new InstallWorkflow(Package("100",
+                @"{ ""type"": ""osversion"", ""expression"": "">= 999.0"", ""errorMessage"": ""Needs a newer Windows"" }"), null, null, LogManager, autoConfirm: true);
+            var recorder = await Run(workflow);
 
             Assert.Equal("failure: Installation failed: one pre-requisite is not fullfilled: Needs a newer Windows", recorder.Last);
+            Assert.Equal(1, typeof(InstallWorkflow).GetField("_exitCode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(workflow));
+            Assert.Contains("Rollbacking component LightweightInstaller.DownloadStep", File.ReadAllText(Path.Combine(Root, "install.log")));
             Assert.False(Directory.Exists(InstallPath));
             Assert.Null(D4WEnvironment.FromRegistry());
             Assert.Null(RunValue());
