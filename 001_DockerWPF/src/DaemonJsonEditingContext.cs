@@ -32,8 +32,8 @@ namespace Docker.WPF
             set
             {
                 // Setting Json from RebuildJson also lands here, but ParseJson then returns at
-                // once because the guard is still set. So rebuilt text does not refill the form or
-                // re-run the handler's validation.
+                // once because the guard is still set. So rebuilt text does not refill the form;
+                // RebuildJson runs the handler's validation itself.
                 _json = value;
                 OnPropertyChanged(nameof(Json));
                 ParseJson();
@@ -182,12 +182,14 @@ namespace Docker.WPF
                     ErrorVisibility = Visibility.Visible;
                     ParsingError = $"{lineLocation}Line: {jre.LineNumber}, Column: {jre.LinePosition}";
                     IsJsonValid = false;
+                    HasChangedIsValid = false;
                 }
                 catch (Exception e)
                 {
                     ErrorVisibility = Visibility.Visible;
                     ParsingError = e.Message;
                     IsJsonValid = false;
+                    HasChangedIsValid = false;
                 }
             });
         }
@@ -396,10 +398,12 @@ namespace Docker.WPF
                     MergeIntoJProperty(_tmpJobj, _registryMirrors, "registry-mirrors");
 
                     Json = _tmpJobj.ToString();
-                    // This clears any earlier error display. The nested ParseJson call is skipped
-                    // by the guard, so the handler's warnings are not re-shown for rebuilt text.
-                    ErrorVisibility = Visibility.Collapsed;
-                    IsJsonValid = true;
+                    // The nested ParseJson call is skipped by the guard, so the rebuilt text is
+                    // validated here: a warning is shown and still valid, an error blocks applying.
+                    var validate = _daemonSettingsHandler.Validate(_json);
+                    ErrorVisibility = validate.Item1 == DaemonOptionsValidator.Severity.NoError ? Visibility.Collapsed : Visibility.Visible;
+                    ParsingError = validate.Item2;
+                    IsJsonValid = validate.Item1 != DaemonOptionsValidator.Severity.Error;
 
                     // Always compare actual JSON
                     JObject _tmpDaemonJobj = null;
@@ -420,6 +424,7 @@ namespace Docker.WPF
                     ErrorVisibility = Visibility.Visible;
                     ParsingError = e.Message;
                     IsJsonValid = false;
+                    HasChangedIsValid = false;
                 }
             });
         }

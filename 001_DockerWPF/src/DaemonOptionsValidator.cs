@@ -174,7 +174,7 @@ namespace Docker.WPF
                 var splitted = ip.Split(new[] { ":" }, StringSplitOptions.None);
                 if (splitted.Count() == 2)
                 {
-                    if (!long.TryParse(splitted[1], out var port))
+                    if (!long.TryParse(splitted[1], out var port) || port < 0 || port > 65535)
                     {
                         return (Severity.Error, IpErrorMessage(ipWithPort));
                     }

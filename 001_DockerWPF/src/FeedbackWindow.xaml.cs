@@ -18,10 +18,12 @@ namespace Docker.WPF
         private readonly ILogger _logger;
         private readonly IVersion _version;
         /// <summary>
-        /// Counts gathering runs since the window was last closed. Zero means the next Open must
-        /// gather afresh; an upload compares it to detect that the window was closed meanwhile.
+        /// The number of the latest gathering run, reset to zero when the window is closed. Zero
+        /// means the next Open must gather afresh; an upload compares it to detect that the window
+        /// was closed meanwhile, so run numbers are never reused.
         /// </summary>
         private int _generation;
+        private int _gatheringRuns;
         private string _diagnosticsId;
         private System.Threading.CancellationTokenSource _cts;
 
@@ -75,7 +77,7 @@ namespace Docker.WPF
         /// </summary>
         private async void GatherDiagnosticZip()
         {
-            _generation++;
+            _generation = ++_gatheringRuns;
             UploadProgress.Visibility = Visibility.Visible;
             DiagnosticId.Visibility = Visibility.Collapsed;
             CopyButton.Visibility = Visibility.Collapsed;
@@ -156,6 +158,9 @@ namespace Docker.WPF
                 _cts = new System.Threading.CancellationTokenSource();
                 // The token also stops the task from starting at all if cancellation comes first.
                 await System.Threading.Tasks.Task.Run(() => { _crashReport.UploadDiagnostics(_diagnosticsId, _cts); }, _cts.Token);
+                // A window closed meanwhile keeps its reset state.
+                if (generation != _generation)
+                    return;
                 UploadProgress.Visibility = Visibility.Collapsed;
                 infoTxt.Text = "Diagnostics were uploaded with id:";
                 DiagnosticId.Text = _diagnosticsId;

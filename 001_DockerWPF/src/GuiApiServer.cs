@@ -59,7 +59,16 @@ namespace Docker.WPF
                             // Access to the pipe is limited by the users group SID; a fresh
                             // instance is needed for each connection.
                             var stream = PipeHelper.NewServerStream(namedPipe, _usersGroup.Sid);
-                            await stream.WaitForConnectionAsync(cancelToken);
+                            try
+                            {
+                                await stream.WaitForConnectionAsync(cancelToken);
+                            }
+                            catch
+                            {
+                                // No client took this instance, so it is released here.
+                                stream.Dispose();
+                                throw;
+                            }
                             // Not awaited so this listener returns at once to accept the next
                             // client.
                             Task.Run(()=>HandleStream(stream)); // Do not await to start again listening
@@ -141,7 +150,10 @@ namespace Docker.WPF
                                 }
                                 catch
                                 {
-                                    // something wrong with the serialized responseObj. Just ignore it
+                                    // something wrong with the serialized responseObj or the
+                                    // write: the error ends the connection (logged below), so
+                                    // the client sees it closed rather than waiting for a reply
+                                    throw;
                                 }
                             }
                         }

@@ -101,7 +101,16 @@ namespace Docker.WPF
                      // stream over and disposes it.
                      var serverStream = PipeHelper.NewCurrentUserServerStream("docker_d4w_systray", PipeTransmissionMode.Byte, 65536);
 
-                     await serverStream.WaitForConnectionAsync(cancelToken);
+                     try
+                     {
+                        await serverStream.WaitForConnectionAsync(cancelToken);
+                     }
+                     catch
+                     {
+                        // No client took this instance, so it is released here.
+                        serverStream.Dispose();
+                        throw;
+                     }
 
                      // Not awaited, so this loop goes straight back to waiting for the next
                      // client.

@@ -80,7 +80,7 @@ namespace Docker.WPF
                 {
                     drawingContext.PushOpacity(0.7);
                     drawingContext.DrawText(
-                        new FormattedText(Text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, _ctl.FontFamily.GetTypefaces().First(), _ctl.FontSize, _ctl.Foreground), new Point(4, 4));
+                        new FormattedText(Text ?? string.Empty, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, _ctl.FontFamily.GetTypefaces().First(), _ctl.FontSize, _ctl.Foreground), new Point(4, 4));
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace Docker.WPF
                 DependencyPropertyDescriptor.FromProperty(UIElement.VisibilityProperty, typeof(Control)).AddValueChanged(ctl,
                     (s, args) => adorner.Enabled = ShouldBlueprintBeEnablded(ctl));
                 
-                DependencyPropertyDescriptor.FromProperty(TextBox.TextProperty, typeof(Control)).AddValueChanged(ctl,
+                DependencyPropertyDescriptor.FromProperty(TextBox.TextProperty, typeof(TextBox)).AddValueChanged(ctl,
                     (s, args) => adorner.Enabled = ShouldBlueprintBeEnablded(ctl));
             }
             else

@@ -162,11 +162,14 @@ namespace Docker.WPF.VersionPack
                 fastZip.ExtractZip(archivePath, path, @"version\.json$");
             
                 var manifestPath = Path.Combine(path, "version.json");
+                VersionPackManifest manifest;
                 using (TextReader reader = File.OpenText(manifestPath))
                 {
-                    var manifest = JsonConvert.DeserializeObject<VersionPackManifest>(reader.ReadToEnd());
-                    return manifest; 
+                    manifest = JsonConvert.DeserializeObject<VersionPackManifest>(reader.ReadToEnd());
                 }
+                // The extracted copy is needed only for this read.
+                Directory.Delete(path, true);
+                return manifest;
             }
             catch (Exception e)
             {
