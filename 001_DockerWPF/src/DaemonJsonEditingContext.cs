@@ -122,28 +122,7 @@ namespace Docker.WPF
 
 
                     // Validate and toggle UI on validation
-                    var validate = _daemonSettingsHandler.Validate(_json);
-                    var severity = validate.Item1;
-                    var msg = validate.Item2;
-                    // A warning still counts as valid, so its message is shown but the changes can
-                    // be applied. Only Error blocks applying.
-                    if (severity == DaemonOptionsValidator.Severity.Warning)
-                    {
-                        ErrorVisibility = Visibility.Visible;
-                        ParsingError = msg;
-                        IsJsonValid = true;
-                    }
-                    else if (severity == DaemonOptionsValidator.Severity.Error)
-                    {
-                        ErrorVisibility = Visibility.Visible;
-                        ParsingError = msg;
-                        IsJsonValid = false;
-                    }
-                    else
-                    {
-                        ErrorVisibility = Visibility.Collapsed;
-                        IsJsonValid = true;
-                    }
+                    ValidateJson();
 
                     // Always compare actual JSON
                     JObject tmpDaemonJobj = null;
@@ -192,6 +171,35 @@ namespace Docker.WPF
                     HasChangedIsValid = false;
                 }
             });
+        }
+
+        /// <summary>
+        /// Runs the handler's validation on the current text and shows its result.
+        /// </summary>
+        private void ValidateJson()
+        {
+            var validate = _daemonSettingsHandler.Validate(_json);
+            var severity = validate.Item1;
+            var msg = validate.Item2;
+            // A warning still counts as valid, so its message is shown but the changes can
+            // be applied. Only Error blocks applying.
+            if (severity == DaemonOptionsValidator.Severity.Warning)
+            {
+                ErrorVisibility = Visibility.Visible;
+                ParsingError = msg;
+                IsJsonValid = true;
+            }
+            else if (severity == DaemonOptionsValidator.Severity.Error)
+            {
+                ErrorVisibility = Visibility.Visible;
+                ParsingError = msg;
+                IsJsonValid = false;
+            }
+            else
+            {
+                ErrorVisibility = Visibility.Collapsed;
+                IsJsonValid = true;
+            }
         }
 
         private Visibility _errorVisibility = Visibility.Collapsed;
@@ -399,11 +407,8 @@ namespace Docker.WPF
 
                     Json = _tmpJobj.ToString();
                     // The nested ParseJson call is skipped by the guard, so the rebuilt text is
-                    // validated here: a warning is shown and still valid, an error blocks applying.
-                    var validate = _daemonSettingsHandler.Validate(_json);
-                    ErrorVisibility = validate.Item1 == DaemonOptionsValidator.Severity.NoError ? Visibility.Collapsed : Visibility.Visible;
-                    ParsingError = validate.Item2;
-                    IsJsonValid = validate.Item1 != DaemonOptionsValidator.Severity.Error;
+                    // validated here.
+                    ValidateJson();
 
                     // Always compare actual JSON
                     JObject _tmpDaemonJobj = null;

@@ -59,16 +59,7 @@ namespace Docker.WPF
                             // Access to the pipe is limited by the users group SID; a fresh
                             // instance is needed for each connection.
                             var stream = PipeHelper.NewServerStream(namedPipe, _usersGroup.Sid);
-                            try
-                            {
-                                await stream.WaitForConnectionAsync(cancelToken);
-                            }
-                            catch
-                            {
-                                // No client took this instance, so it is released here.
-                                stream.Dispose();
-                                throw;
-                            }
+                            await PipeHelper.WaitForClientAsync(stream, cancelToken);
                             // Not awaited so this listener returns at once to accept the next
                             // client.
                             Task.Run(()=>HandleStream(stream)); // Do not await to start again listening

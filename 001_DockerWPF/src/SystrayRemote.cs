@@ -101,16 +101,7 @@ namespace Docker.WPF
                      // stream over and disposes it.
                      var serverStream = PipeHelper.NewCurrentUserServerStream("docker_d4w_systray", PipeTransmissionMode.Byte, 65536);
 
-                     try
-                     {
-                        await serverStream.WaitForConnectionAsync(cancelToken);
-                     }
-                     catch
-                     {
-                        // No client took this instance, so it is released here.
-                        serverStream.Dispose();
-                        throw;
-                     }
+                     await PipeHelper.WaitForClientAsync(serverStream, cancelToken);
 
                      // Not awaited, so this loop goes straight back to waiting for the next
                      // client.

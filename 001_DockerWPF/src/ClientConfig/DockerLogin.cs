@@ -117,10 +117,6 @@ namespace Docker.WPF.ClientConfig
                 lock (_changesLock)
                 {
                     CliSettings loadedDockerCLISettings = _dockerCLISettings.LoadConfig();
-                    if (loadedDockerCLISettings == null)
-                    {
-                        return;
-                    }
 
                     foreach (string serverUrl in loadedDockerCLISettings.Auths.Keys)
                     {

@@ -2,6 +2,8 @@ using System;
 using System.IO.Pipes;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Docker.Core.Pipe
 {
@@ -27,6 +29,23 @@ namespace Docker.Core.Pipe
         public static NamedPipeServerStream NewCurrentUserServerStream(string pipeName, PipeTransmissionMode mode, int bufferSize)
         {
             return NewStream(pipeName, mode, bufferSize, CurrentUserSecurity);
+        }
+
+        /// <summary>
+        /// Waits for a client; an instance that no client took is released before the
+        /// cancellation or error reaches the caller.
+        /// </summary>
+        public static async Task WaitForClientAsync(NamedPipeServerStream stream, CancellationToken cancelToken)
+        {
+            try
+            {
+                await stream.WaitForConnectionAsync(cancelToken);
+            }
+            catch
+            {
+                stream.Dispose();
+                throw;
+            }
         }
 
         private static PipeSecurity CurrentUserSecurity()
