@@ -120,16 +120,16 @@ namespace LightweightInstaller
 
             public void LogOut(string message)
             {
-                var sufixed = $"[out]{Format(message)}";
-                TryToAppendLog(sufixed);
-                Console.Out.WriteLine(sufixed);
+                var prefixed = $"[out]{Format(message)}";
+                TryToAppendLog(prefixed);
+                Console.Out.WriteLine(prefixed);
             }
 
             public void LogError(string message)
             {
-                var sufixed = $"[err]{Format(message)}";
-                TryToAppendLog(sufixed);
-                Console.Error.WriteLine(sufixed);
+                var prefixed = $"[err]{Format(message)}";
+                TryToAppendLog(prefixed);
+                Console.Error.WriteLine(prefixed);
             }
 
             /// <summary>

@@ -105,7 +105,6 @@ namespace LightweightInstaller
         {
             _progress = new WizardProgress(_knownPackageDisplayVersion ?? "");
 
-            string packagePath = null;
             // A package passed on the command line has already completed the promise, so the
             // prompt is only shown when none was given.
             if (_packagePathPromise.Task.Status != TaskStatus.RanToCompletion)
@@ -114,7 +113,7 @@ namespace LightweightInstaller
                 _callback.SetPromptForPackages();
             }
 
-            packagePath = packagePath ?? await _packagePathPromise.Task;
+            var packagePath = await _packagePathPromise.Task;
             if (string.IsNullOrEmpty(packagePath) || cancelToken.IsCancellationRequested)
             {
                 _log.LogOut("Installation cancelled");

@@ -67,7 +67,7 @@ namespace LightweightInstaller
             _log.LogOut($"Executing: {exePath} {exeArgs}");
             try
             {
-                var pr = Process.Start(ps);
+                Process.Start(ps);
                 Accepted = true;
             }
             catch (Win32Exception ex)

@@ -26,7 +26,7 @@ namespace LightweightInstaller
             var logManager = new FileLogManager(logFile, args.Contains("--append-logs"));
             IWizardStateMachine workflow = command == "install"
                 ? new InstallWorkflow(Package(args), null, null, logManager, args.Contains("--confirm"), args)
-                : (IWizardStateMachine)new UninstallWorkflow(logManager, uninstallFirst: false);
+                : new UninstallWorkflow(logManager, uninstallFirst: false);
             return RunWizard(workflow);
         }
 
