@@ -387,9 +387,9 @@ namespace Docker.WPF
                 {
                     // The form is merged into the current text rather than replacing it. Keys the
                     // form does not cover are kept as they are.
-                    var _tmpJobj = JObject.Parse(_json ?? "{}");
+                    var tmpJobj = JObject.Parse(_json ?? "{}");
 
-                    var experimentalProp = _tmpJobj.Property("experimental");
+                    var experimentalProp = tmpJobj.Property("experimental");
                     // An existing key is overwritten even with false. A missing key is added only
                     // when true, so an untouched "off" state leaves the text equal to the stored
                     // JSON.
@@ -399,29 +399,29 @@ namespace Docker.WPF
                     }
                     else if (Experimental)
                     {
-                        _tmpJobj.Add("experimental", new JValue(true));
+                        tmpJobj.Add("experimental", new JValue(true));
                     }
                   
-                    MergeIntoJProperty(_tmpJobj, _insecureRegistries, "insecure-registries");
-                    MergeIntoJProperty(_tmpJobj, _registryMirrors, "registry-mirrors");
+                    MergeIntoJProperty(tmpJobj, _insecureRegistries, "insecure-registries");
+                    MergeIntoJProperty(tmpJobj, _registryMirrors, "registry-mirrors");
 
-                    Json = _tmpJobj.ToString();
+                    Json = tmpJobj.ToString();
                     // The nested ParseJson call is skipped by the guard, so the rebuilt text is
                     // validated here.
                     ValidateJson();
 
                     // Always compare actual JSON
-                    JObject _tmpDaemonJobj = null;
+                    JObject tmpDaemonJobj = null;
                     try
                     {
-                        _tmpDaemonJobj = JObject.Parse(_daemonSettingsHandler.GetDaemonJson());
+                        tmpDaemonJobj = JObject.Parse(_daemonSettingsHandler.GetDaemonJson());
                     }
                     catch
                     {
                         // ignore
                     }
 
-                    SettingsHaveChanged = !JToken.DeepEquals(_tmpJobj, _tmpDaemonJobj);
+                    SettingsHaveChanged = !JToken.DeepEquals(tmpJobj, tmpDaemonJobj);
                     HasChangedIsValid = SettingsHaveChanged && IsJsonValid;
                 }
                 catch (Exception e)

@@ -28,12 +28,12 @@ namespace Docker.WPF
                     { "String", "a string" }
                 };
 
-        private readonly JObject _scheme;
+        private readonly JObject _schema;
 
-        public DaemonOptionsValidator(string schemeFilePath)
+        public DaemonOptionsValidator(string schemaFilePath)
         {
-            string content = File.ReadAllText(schemeFilePath);
-            _scheme = JObject.Parse(content);
+            string content = File.ReadAllText(schemaFilePath);
+            _schema = JObject.Parse(content);
         }
 
         public enum Severity
@@ -88,7 +88,7 @@ namespace Docker.WPF
         /// IPAddress.TryParse accepts shorthand IPv4 forms such as "10.1" or a bare number, so a
         /// valid IPv4 also needs exactly four dot-separated parts.
         /// </summary>
-        private static IPType CheckIP(string ip)
+        private static IPType GetIPType(string ip)
         {
             if (IPAddress.TryParse(ip, out IPAddress resolvedIP))
             {
@@ -116,7 +116,7 @@ namespace Docker.WPF
 
         internal static (Severity, string) CheckIp(string ip)
         {
-            if (CheckIP(ip) == IPType.Invalid)
+            if (GetIPType(ip) == IPType.Invalid)
             {
                 return (Severity.Error, IpErrorMessage(ip));
             }
@@ -126,7 +126,7 @@ namespace Docker.WPF
 
         internal static (Severity, string) CheckIpv4(string ip)
         {
-            if (CheckIP(ip) != IPType.IPV4)
+            if (GetIPType(ip) != IPType.IPV4)
             {
                 return (Severity.Error, IpErrorMessage(ip));
             }
@@ -136,7 +136,7 @@ namespace Docker.WPF
 
         internal static (Severity, string) CheckIpv6(string ip)
         {
-            if (CheckIP(ip) != IPType.IPV6)
+            if (GetIPType(ip) != IPType.IPV6)
             {
                 return (Severity.Error, IpErrorMessage(ip));
             }
@@ -146,7 +146,7 @@ namespace Docker.WPF
 
         /// <summary>
         /// Accepts "[v6]:port", "v4:port" or a bare address. A bare IPv6 address splits on ":" into
-        /// more than two parts, so it reaches CheckIP unchanged.
+        /// more than two parts, so it reaches GetIPType unchanged.
         /// </summary>
         internal static (Severity, string) CheckIpWithPort(string ipWithPort)
         {
@@ -166,7 +166,7 @@ namespace Docker.WPF
                     return (Severity.Error, IpErrorMessage(ipWithPort));
                 }
 
-                // Drops the leading "[" so that only the bare IPv6 text reaches CheckIP.
+                // Drops the leading "[" so that only the bare IPv6 text reaches GetIPType.
                 ip = splittedForIPV6[0].Substring(1);
             }
             else
@@ -183,7 +183,7 @@ namespace Docker.WPF
                 }
             }
 
-            if (CheckIP(ip) == IPType.Invalid)
+            if (GetIPType(ip) == IPType.Invalid)
             {
                 return (Severity.Error, IpErrorMessage(ipWithPort));
             }
@@ -225,19 +225,19 @@ namespace Docker.WPF
 
         private static (Severity, string) CheckRangeForIPV6(string ip, int maskSize)
         {
-            if (CheckIP(ip) != IPType.IPV6)
+            if (GetIPType(ip) != IPType.IPV6)
             {
                 return (Severity.Error, IpErrorMessage(ip));
             }
 
             if (maskSize < 0)
             {
-                return (Severity.Error, $"Mask size must be at least 0");
+                return (Severity.Error, "Mask size must be at least 0");
             }
 
             if (maskSize > 128)
             {
-                return (Severity.Error, $"Mask size cannot be more than 128");
+                return (Severity.Error, "Mask size cannot be more than 128");
             }
 
             return NoError;
@@ -245,19 +245,19 @@ namespace Docker.WPF
 
         private static (Severity, string) CheckRangeForIPV4(string ip, int maskSize)
         {
-            if (CheckIP(ip) != IPType.IPV4)
+            if (GetIPType(ip) != IPType.IPV4)
             {
                 return (Severity.Error, IpErrorMessage(ip));
             }
 
             if (maskSize < 0)
             {
-                return (Severity.Error, $"Mask size must be at least 0");
+                return (Severity.Error, "Mask size must be at least 0");
             }
 
             if (maskSize > 32)
             {
-                return (Severity.Error, $"Mask size cannot be more than 32");
+                return (Severity.Error, "Mask size cannot be more than 32");
             }
 
             var bytes = ip.Split(new[] { "." }, StringSplitOptions.None);
@@ -312,7 +312,7 @@ namespace Docker.WPF
         /// </summary>
         internal static (Severity, string) CheckHostPortOrCIDR(string value)
         {
-            var hostPortOrCIRDError = (Severity.Error, "Must be host[:port] or CIDR");
+            var hostPortOrCidrError = (Severity.Error, "Must be host[:port] or CIDR");
 
             if (CheckCIDR(value).Item1 == Severity.NoError)
             {
@@ -322,7 +322,7 @@ namespace Docker.WPF
             // A "/" can only be valid as part of a CIDR, which has already failed above.
             if (value.Contains("/") || value.Contains(" "))
             {
-                return hostPortOrCIRDError;
+                return hostPortOrCidrError;
             }
 
             var hostPort = value.Split(new[] { ":" }, StringSplitOptions.None);
@@ -330,30 +330,30 @@ namespace Docker.WPF
             {
                 if (!int.TryParse(hostPort[1], out int port))
                 {
-                    return hostPortOrCIRDError;
+                    return hostPortOrCidrError;
                 }
 
                 if (port > 65535)
                 {
-                    return hostPortOrCIRDError;
+                    return hostPortOrCidrError;
                 }
 
                 if (port < 0)
                 {
-                    return hostPortOrCIRDError;
+                    return hostPortOrCidrError;
                 }
             }
             else if (hostPort.Count() > 2)
             {
-                return hostPortOrCIRDError;
+                return hostPortOrCidrError;
             }
 
             return NoError;
         }
 
-        private static (Severity, string) CheckNotImplemented(string url)
+        private static (Severity, string) CheckNotImplemented(string key)
         {
-            return (Severity.Error, $"Cannot be used in Docker for Windows");
+            return (Severity.Error, "Cannot be used in Docker for Windows");
         }
 
         /// <summary>
@@ -449,7 +449,7 @@ namespace Docker.WPF
         {
             foreach (var property in jObject)
             {
-                var entry = this._scheme[property.Key];
+                var entry = this._schema[property.Key];
                 if (entry == null)
                 {
                     return (Severity.Error, FormattedError(property.Key, "Invalid option"));
@@ -464,9 +464,9 @@ namespace Docker.WPF
 
                 if (entry is JArray && property.Value.HasValues)
                 {
-                    foreach (var children in property.Value.Children())
+                    foreach (var child in property.Value.Children())
                     {
-                        if (children.Type != JTokenType.String)
+                        if (child.Type != JTokenType.String)
                         {
                             return this.TypeError(property.Key, entry);
                         }
@@ -537,7 +537,7 @@ namespace Docker.WPF
 
             foreach (var property in jObject)
             {
-                var entry = this._scheme[property.Key];
+                var entry = this._schema[property.Key];
                 if (entry == null)
                 {
                     // Each unknown key overwrites this one slot, and the "daemon_" prefix added

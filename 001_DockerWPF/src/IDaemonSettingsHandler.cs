@@ -11,6 +11,6 @@ namespace Docker.WPF
         string GetDaemonJson();
         void ApplyDaemonJson(string json);
         void SetDocumentationUrl(Hyperlink hyperlink);
-        (DaemonOptionsValidator.Severity, String) Validate(string json);
+        (DaemonOptionsValidator.Severity, string) Validate(string json);
     }
 }

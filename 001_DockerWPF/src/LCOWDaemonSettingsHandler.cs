@@ -51,7 +51,7 @@ namespace Docker.WPF
             }
         }
 
-        public ValueTuple<DaemonOptionsValidator.Severity, string> Validate(string json)
+        public (DaemonOptionsValidator.Severity, string) Validate(string json)
         {
             return _validator.Check(json);
         }

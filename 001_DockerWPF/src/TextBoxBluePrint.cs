@@ -106,18 +106,18 @@ namespace Docker.WPF
                 adorner = new BluePrintAdorner(ctl) {Text = GetText(ctl)};
                 layer.Add(adorner);
 
-                adorner.Enabled = ShouldBlueprintBeEnablded(ctl);
+                adorner.Enabled = ShouldBlueprintBeEnabled(ctl);
                 if (ctl is PasswordBox passBox)
                 {
-                    passBox.PasswordChanged += (s, a) => adorner.Enabled = ShouldBlueprintBeEnablded(ctl);
+                    passBox.PasswordChanged += (s, a) => adorner.Enabled = ShouldBlueprintBeEnabled(ctl);
                 }
                 
                 // Visibility and text changes recompute whether the placeholder shows.
                 DependencyPropertyDescriptor.FromProperty(UIElement.VisibilityProperty, typeof(Control)).AddValueChanged(ctl,
-                    (s, args) => adorner.Enabled = ShouldBlueprintBeEnablded(ctl));
+                    (s, args) => adorner.Enabled = ShouldBlueprintBeEnabled(ctl));
                 
                 DependencyPropertyDescriptor.FromProperty(TextBox.TextProperty, typeof(TextBox)).AddValueChanged(ctl,
-                    (s, args) => adorner.Enabled = ShouldBlueprintBeEnablded(ctl));
+                    (s, args) => adorner.Enabled = ShouldBlueprintBeEnabled(ctl));
             }
             else
             {
@@ -125,7 +125,7 @@ namespace Docker.WPF
             }
         }
 
-        private static bool ShouldBlueprintBeEnablded(Control ctl)
+        private static bool ShouldBlueprintBeEnabled(Control ctl)
         {
             if (ctl is TextBox textBox)
             {
