@@ -92,30 +92,30 @@ namespace Docker.WPF
                 {
                     while(true)
                     {
-                        var obj = await ReadMessageAsync(stream);
+                        var message = await ReadMessageAsync(stream);
                         // A null message means the client closed the pipe, possibly mid-message;
                         // either way the connection ends.
-                        if (obj == null || obj.Length == 0)
+                        if (message == null || message.Length == 0)
                         {
                             // empty stream == EOF
                             return;
                         }
 
-                        using (var jsonReader = new JsonTextReader(new StreamReader(obj, Encoding.UTF8)))
+                        using (var jsonReader = new JsonTextReader(new StreamReader(message, Encoding.UTF8)))
                         {
-                            var tmp = serializer.Deserialize<GuiBackendRequest>(jsonReader);
+                            var request = serializer.Deserialize<GuiBackendRequest>(jsonReader);
 
                             object responseObj = null;
 
                             // Unknown commands are logged and get no reply, so the client must not
                             // wait for one.
-                            if (_handlers.ContainsKey(tmp.Command))
+                            if (_handlers.ContainsKey(request.Command))
                             {
-                                responseObj = await _handlers[tmp.Command].ProcessBackendRequest(tmp);
+                                responseObj = await _handlers[request.Command].ProcessBackendRequest(request);
                             }
                             else
                             {
-                                _log.Error($"No handler for command {tmp.Command}");
+                                _log.Error($"No handler for command {request.Command}");
                             }
 
                             if(responseObj != null)
@@ -131,9 +131,9 @@ namespace Docker.WPF
                                         // The prefix is a 4-byte Int32 in machine byte order, e.g.
                                         // a 300-byte payload gives 2C 01 00 00 on little-endian
                                         // hosts.
-                                        var payloadLengthBytesLen = BitConverter.GetBytes(payloadBytes.Length);
+                                        var payloadLengthBytes = BitConverter.GetBytes(payloadBytes.Length);
                                         //Write payloadlength at head of bytestream, so receiver knows how much to expect
-                                        await stream.WriteAsync(payloadLengthBytesLen, 0, payloadLengthBytesLen.Length);
+                                        await stream.WriteAsync(payloadLengthBytes, 0, payloadLengthBytes.Length);
 
                                         //Actually write the json-payload
                                         await stream.WriteAsync(payloadBytes, 0, payloadBytes.Length);

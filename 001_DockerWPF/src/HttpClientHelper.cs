@@ -63,8 +63,7 @@ namespace Docker.WPF
                 var response = await client.GetAsync(url);
                 HandleStatusCode(response);
 
-                var result = await response.Content.ReadAsAsync<T>();
-                return result;
+                return await response.Content.ReadAsAsync<T>();
             }
         }
         private void HandleStatusCode(HttpResponseMessage response)

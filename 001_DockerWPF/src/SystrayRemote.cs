@@ -91,7 +91,7 @@ namespace Docker.WPF
          Task[] tasks = new Task[ConcurrentListeners];
          for (int i = 0; i < ConcurrentListeners; i++)
          {
-            Task listeningTask = Task.Run(async () =>
+            tasks[i] = Task.Run(async () =>
             {
                while (!cancelToken.IsCancellationRequested)
                {
@@ -117,7 +117,6 @@ namespace Docker.WPF
                }
                _log.Info("Systray listener shutdown (cancelled)");
             }, cancelToken);
-            tasks[i] = listeningTask;
          }
 
          return Task.WhenAll(tasks);
@@ -245,7 +244,7 @@ namespace Docker.WPF
                      new AdaptiveImage()
                      {
                         HintAlign = AdaptiveImageAlign.Left,
-                        Source = Path.Combine(Paths.InResourcesDir("tile-icon.png")),
+                        Source = Paths.InResourcesDir("tile-icon.png"),
                         HintRemoveMargin = false,
                         HintCrop = AdaptiveImageCrop.None,
                         AlternateText = "Docker for Windows"
@@ -290,20 +289,20 @@ namespace Docker.WPF
       }
 
       /// <summary>
-      /// Maps the mount result: Success to 0, MissingFirewall to StatusFirewalled, anything else to
-      /// StatusShareFailed. Both callers pass 3 and 4.
+      /// Maps the mount result: Success to 0, MissingFirewall to statusFirewalled, anything else to
+      /// statusShareFailed. Both callers pass 3 and 4.
       /// </summary>
-      private void DoSharing(int StatusFirewalled, int StatusShareFailed, string driveLetter, TaskCompletionSource<int> tcs) {
+      private void DoSharing(int statusFirewalled, int statusShareFailed, string driveLetter, TaskCompletionSource<int> tcs) {
          switch (_shareHelper.Mount(driveLetter))
          {
             case MountResult.Success:
                tcs.TrySetResult(StatusSucceeded);
                break;
             case MountResult.MissingFirewall:
-               tcs.TrySetResult(StatusFirewalled);
+               tcs.TrySetResult(statusFirewalled);
                break;
             default:
-               tcs.TrySetResult(StatusShareFailed);
+               tcs.TrySetResult(statusShareFailed);
                break;
          }
       }
