@@ -18,10 +18,7 @@ namespace Docker.WPF
             // Relative URI, so the image is resolved against the application's base.
             confirm.Image.Source = new BitmapImage(new Uri("Images/toolbox.png", UriKind.Relative));
             confirm.OkButton.Content = "Import";
-            if (confirm.ShowYesNo())
-                return true;
-            else
-                return false;
+            return confirm.ShowYesNo();
         }
     }
 }

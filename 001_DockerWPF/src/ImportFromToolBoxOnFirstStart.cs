@@ -20,10 +20,7 @@ namespace Docker.WPF
             // Both buttons are relabelled here, so the answer reads as Copy or No rather than the
             // dialog defaults.
             confirm.CancelButton.Content = "No";
-            if (confirm.ShowYesNo())
-                return true;
-            else
-                return false;
+            return confirm.ShowYesNo();
         }
     }
 }

@@ -20,9 +20,7 @@ namespace Docker.WPF
             confirm.OkButton.Content = "Try LCOW";
             confirm.CancelButton.Content = "Later";
             confirm.Image.Source = new BitmapImage(new Uri("Images/about-docker.png", UriKind.Relative));
-            if (!confirm.ShowYesNo())
-                return false;
-            return true;
+            return confirm.ShowYesNo();
         }
     }
 }

@@ -13,9 +13,7 @@ namespace Docker.WPF
             confirm.Message.Text = "Switch to Linux containers on Windows";
             confirm.Description = "You are about to switch to Linux containers on Windows tech preview feature. This will stop all your running containers and Windows containers will not work until you switch back to standard mode.\n\nAre you sure you want to continue?";
             // Button labels are left at the dialog defaults.
-            if (!confirm.ShowYesNo())
-                return false;
-            return true;
+            return confirm.ShowYesNo();
         }
     }
 }

@@ -12,9 +12,7 @@ namespace Docker.WPF
             confirm.Title = "Switch to Standard mode (Linux VM/Windows daemon)";
             confirm.Message.Text = "Switch to Standard mode (Linux VM/Windows daemon)";
             confirm.Description = "You are about to switch to standard mode. This will stop all your running containers.\n\nAre you sure you want to continue?";
-            if (!confirm.ShowYesNo())
-                return false;
-            return true;
+            return confirm.ShowYesNo();
         }
     }
 }
