@@ -16,7 +16,7 @@ namespace Docker.WPF.ClientConfig
         /// Keeps any JSON keys this class does not map, so a load-then-save round trip does not
         /// drop other tools' settings.
         /// </summary>
-        [JsonExtensionData] public IDictionary<string, JToken> _Data;
+        [JsonExtensionData] public IDictionary<string, JToken> ExtensionData;
 
         [JsonProperty("credsStore")] public string CredsStore { get; set; }
 

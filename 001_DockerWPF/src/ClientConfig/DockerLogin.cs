@@ -20,9 +20,9 @@ namespace Docker.WPF.ClientConfig
             Server = server;
         }
 
-        public DockerLoginCredential(Auth cloud) : base(cloud.User, cloud.Password)
+        public DockerLoginCredential(Auth auth) : base(auth.User, auth.Password)
         {
-            Server = cloud.Server;
+            Server = auth.Server;
         }
 
         /// <summary>
@@ -230,8 +230,8 @@ namespace Docker.WPF.ClientConfig
 
         private DockerLoginCredential GetCredentialFromStore(string url)
         {
-            // Each helper call waits 500 for the process to finish, per Cmd.Run's timeout
-            // argument.
+            // Each helper call waits at most 500 ms for the process to finish (Cmd.Run's timeout
+            // argument).
             var result = _cmd.Run(Paths.DockerWincred, "get", url, 500);
 
             if (result.ExitCode != 0)

@@ -56,14 +56,14 @@ namespace Docker.WPF.Crash
             _gatherCts?.Cancel();
         }
 
-        public void UploadDiagnostics(string UUID, CancellationTokenSource cts)
+        public void UploadDiagnostics(string id, CancellationTokenSource cts)
         {
-            _logger.Info($"Uploading diagnostics {UUID}");
+            _logger.Info($"Uploading diagnostics {id}");
             using (var client = new HttpClient())
-            using (var content = new StreamContent(File.OpenRead(Path.Combine(Path.GetTempPath(), UUID + ".zip"))))
+            using (var content = new StreamContent(File.OpenRead(Path.Combine(Path.GetTempPath(), id + ".zip"))))
             {
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
-                var response = client.PostAsync($"{Urls.DiagnosticsUpload}/{UUID}", content, cts.Token).GetAwaiter().GetResult();
+                var response = client.PostAsync($"{Urls.DiagnosticsUpload}/{id}", content, cts.Token).GetAwaiter().GetResult();
                 response.EnsureSuccessStatusCode();
             }
         }

@@ -11,6 +11,6 @@ namespace Docker.WPF.Crash
     {
         string GatherDiagnostics();
         void StopGatherDiagnostics();
-        void UploadDiagnostics(string UUID, CancellationTokenSource cts);
+        void UploadDiagnostics(string id, CancellationTokenSource cts);
     }
 }

@@ -26,7 +26,7 @@ namespace Docker.WPF.DockerHub
         private readonly IAnalytics _analytics;
         private readonly IHttpClientHelper _httpClientHelper;
 
-        private Win32Helpers.StoredCredentials _storedCredentials = _loggedOutCredentials;
+        private Win32Helpers.StoredCredentials _storedCredentials = LoggedOutCredentials;
 
         public CredentialManager(SettingsLoader settingsLoader,
             Mediator<DockerLoginCredential> dockerLoginCredentialMediator, Mediator<Auth> cloudFederationCredentialMediator,
@@ -103,7 +103,7 @@ namespace Docker.WPF.DockerHub
         /// A new instance on every read, so the starting value and a logout compare equal by field,
         /// not by reference.
         /// </summary>
-        private static Win32Helpers.StoredCredentials _loggedOutCredentials =>
+        private static Win32Helpers.StoredCredentials LoggedOutCredentials =>
             new Win32Helpers.StoredCredentials
             {
                 Login = "",
@@ -147,7 +147,7 @@ namespace Docker.WPF.DockerHub
         public void Delete()
         {
             // Deleting twice in a row notifies subscribers only once.
-            if (!UpdateCredentials(_loggedOutCredentials))
+            if (!UpdateCredentials(LoggedOutCredentials))
                 return;
 
             _oauthStore.Delete();
@@ -162,10 +162,8 @@ namespace Docker.WPF.DockerHub
                 {"password", cred.Password},
             };
 
-            LoginResponse resp;
-
             // A null response means the login failed; nothing is stored and null is returned.
-            resp = await _httpClientHelper.DoJsonRequestAsync<LoginResponse>(Urls.Hub + "/v2/users/login", dict);
+            var resp = await _httpClientHelper.DoJsonRequestAsync<LoginResponse>(Urls.Hub + "/v2/users/login", dict);
 
             if (resp == null)
                 return null;
